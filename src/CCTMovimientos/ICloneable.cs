@@ -1,0 +1,9 @@
+using System;
+
+namespace Application.CCTMovimientos
+{
+    public interface ICloneable<T>
+    {
+        T Clone();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Application.DTOs
+{
+    /// <summary>
+    /// A single file path, bound from configuration.
+    /// </summary>
+    public class FileSettings
+    {
+        public string FilePath { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Application.DTOs
+{
+    /// <summary>
+    /// A single informational message.
+    /// </summary>
+    public class ResponseDto
+    {
+        public string Information { get; set; }
+    }
+}

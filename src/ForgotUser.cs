@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Application.Interfaces;
+using MediatR;
+using Microsoft.AspNetCore.Identity;
+using System.Web;
+using Domain;
+using Microsoft.EntityFrameworkCore;
+using Persistence;
+using Microsoft.AspNetCore.Hosting;
+using System.Text.Json;
+
+namespace Application
+{
+    public class ForgotUser
+    {
+        public class Command : IRequest<Core.Response<Unit>>
+        {
+            public string CUI{get;set;}
+        }
+        public class Handler : IRequestHandler<Command, Core.Response<Unit>>
+        {
+            private readonly UserManager<AppUser> _userManager;
+            private readonly IMailService _mailService;
+            private readonly IWebHostEnvironment _env;
+            private readonly DataContext _context;
+            
+            public Handler(UserManager<AppUser> userManager, IMailService mailService, IWebHostEnvironment env,
+            DataContext context)
+            {
+                _userManager = userManager;
+                _mailService = mailService;
+                _env =env;
+                _context =context;
+                
+            }
+            public async Task<Core.Response<Unit>> Handle(Command request, CancellationToken cancellationToken)
+            {
+                var user =  await _context.SGPersona.Where(w=>w.DPI == request.CUI).SingleOrDefaultAsync();
+                if(user != null){
+                    AppUser _u = await _context.User.Where(w=>w.Id == user.AppUserId).FirstOrDefaultAsync();
+                    return Core.Response<Unit>.Ok(Unit.Value, JsonSerializer.Serialize(new { Code = _u.Id , Email = _u.Email, Phone = user.Celular}));
+                }else
+                    return Core.Response<Unit>.Fail(Unit.Value, "El usuario no existe o no ha creado su perfil.");
+            }
+            
+        }
+    }
+}

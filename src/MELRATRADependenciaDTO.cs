@@ -1,0 +1,10 @@
+namespace Application
+{
+    public class MELRATRADependenciaDTO
+    {
+        public int Id { get; set; }
+        public string Dependencia { get; set; }
+
+        public string MELRATRAEntidadIdEntidad { get; set; }
+    }
+}

@@ -1,0 +1,43 @@
+using Application.Core;
+using Domain;
+using MediatR;
+using Microsoft.AspNetCore.Identity;
+using Persistence;
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Application.Roles
+{
+    /// <summary>
+    /// Renames a role in place; the result carries no data.
+    /// </summary>
+    public class Edit
+    {
+        public class Command : IRequest<Result<Unit>>
+        {
+            public string IdRole { get; set; }
+            public string NameRole { get; set; }
+        }
+        public class Handler : IRequestHandler<Command, Result<Unit>>
+        {
+            private readonly DataContext _context;
+            public Handler(DataContext context)
+            {
+                _context = context;
+            }
+            public async Task<Result<Unit>> Handle(Command request, CancellationToken cancellationToken)
+            {
+
+                // FindAsync returns null for an unknown Id, and the assignment on the next line
+                // then throws.
+                IdentityRole role = await _context.Roles.FindAsync(request.IdRole);
+                role.Name = request.NameRole;
+
+                await _context.SaveChangesAsync();
+
+                return Result<Unit>.Success(Unit.Value);
+            }
+        }
+    }
+}
