@@ -1,0 +1,84 @@
+using System;
+using System.Text;
+using System.Text.Json.Serialization;
+using API.Services;
+using Application.Core;
+using Application.Interfaces;
+using Application.Services;
+using Application.Settings;
+using Domain;
+using FluentValidation;
+using FluentValidation.AspNetCore;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.AspNetCore.Mvc.Authorization;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.IdentityModel.Tokens;
+using Persistence;
+
+// The handlers write DateTime.Now into timestamp columns.
+AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
+
+var builder = WebApplication.CreateBuilder(args);
+var config = builder.Configuration;
+var services = builder.Services;
+
+services.AddControllers(opt =>
+{
+    var policy = new AuthorizationPolicyBuilder().RequireAuthenticatedUser().Build();
+    opt.Filters.Add(new AuthorizeFilter(policy));
+}).AddJsonOptions(opt => opt.JsonSerializerOptions.ReferenceHandler = ReferenceHandler.IgnoreCycles);
+
+services.AddDbContext<DataContext>(opt => opt.UseNpgsql(config.GetConnectionString("DefaultConnection")));
+services.AddMediatR(cfg => cfg.RegisterServicesFromAssembly(typeof(MappingProfiles).Assembly));
+services.AddAutoMapper(cfg => { }, typeof(MappingProfiles).Assembly);
+services.AddFluentValidationAutoValidation();
+services.AddValidatorsFromAssemblyContaining<MappingProfiles>();
+services.AddHttpContextAccessor();
+services.AddScoped<IUserAccessor, UserAccessor>();
+services.AddScoped<TokenService>();
+
+AppSettings.Current = config.GetSection("AppSettings").Get<AppSettings>();
+
+services.AddIdentityCore<AppUser>(opt =>
+    {
+        opt.Password.RequireNonAlphanumeric = false;
+        opt.User.RequireUniqueEmail = true;
+    })
+    .AddRoles<IdentityRole>()
+    .AddEntityFrameworkStores<DataContext>()
+    .AddSignInManager<SignInManager<AppUser>>()
+    .AddDefaultTokenProviders();
+
+var key = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(config["TokenKey"]));
+services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
+    .AddJwtBearer(opt =>
+    {
+        opt.TokenValidationParameters = new TokenValidationParameters
+        {
+            ValidateIssuerSigningKey = true,
+            IssuerSigningKey = key,
+            ValidateIssuer = false,
+            ValidateAudience = false
+        };
+    });
+
+var app = builder.Build();
+
+using (var scope = app.Services.CreateScope())
+{
+    DbInitializer.Initialize(scope.ServiceProvider.GetRequiredService<DataContext>());
+}
+
+app.UseAuthentication();
+app.UseAuthorization();
+app.MapControllers();
+
+app.Run();
+
+public partial class Program { }

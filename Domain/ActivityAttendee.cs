@@ -1,0 +1,8 @@
+namespace Domain
+{
+    public class ActivityAttendee
+    {
+        public AppUser AppUser { get; set; }
+        public bool IsHost { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Domain
+{
+    public class CATTRansxCurso
+    {
+        public int Id { get; set; }
+        public string CodigoBancario { get; set; }
+        public int CCTTiposDeTransaccionId { get; set; }
+    }
+}

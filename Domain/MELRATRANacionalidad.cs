@@ -1,0 +1,10 @@
+using System;
+
+namespace Domain
+{
+    public class MELRATRANacionalidad
+    {
+        public string IdNacionalidad { get; set; }
+        public string Nacionalidad { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Domain
+{
+    public class RPTPerms
+    {
+        public int Id { get; set; }
+        public string Nombre { get; set; }
+    }
+}

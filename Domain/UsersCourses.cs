@@ -1,0 +1,11 @@
+using System;
+
+namespace Domain
+{
+    public class UsersCourses
+    {
+        public int Id { get; set; }
+        public string UserId { get; set; }
+        public int CATCursosId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Application.Activities
+{
+    public class ActivityDto
+    {
+        public string HostUsername { get; set; }
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+using Persistence;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program against a database of its own on the PostgreSQL server that
+    /// ConnectionStrings__DefaultConnection names; the database is dropped at the end.
+    /// </summary>
+    public class ApiFactory : WebApplicationFactory<Program>
+    {
+        private readonly string _connectionString;
+
+        public ApiFactory()
+        {
+            var server = Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
+                ?? "Host=127.0.0.1;Port=5432;Username=postgres";
+            _connectionString = new NpgsqlConnectionStringBuilder(server) { Database = "tests_" + Guid.NewGuid().ToString("N") }.ConnectionString;
+        }
+
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.UseSetting("ConnectionStrings:DefaultConnection", _connectionString);
+        }
+
+        public T Db<T>(Func<DataContext, T> read)
+        {
+            using var scope = Services.CreateScope();
+            return read(scope.ServiceProvider.GetRequiredService<DataContext>());
+        }
+
+        public override async ValueTask DisposeAsync()
+        {
+            using (var scope = Services.CreateScope())
+            {
+                await scope.ServiceProvider.GetRequiredService<DataContext>().Database.EnsureDeletedAsync();
+            }
+            await base.DisposeAsync();
+        }
+    }
+
+    [CollectionDefinition("api")]
+    public class ApiCollection : ICollectionFixture<ApiFactory> { }
+
+    [Collection("api")]
+    public abstract class ApiTest
+    {
+        protected readonly ApiFactory Factory;
+
+        protected ApiTest(ApiFactory factory)
+        {
+            Factory = factory;
+        }
+
+        /// <summary>A client signed in as a newly registered user.</summary>
+        protected async Task<(HttpClient client, JsonElement user)> SignUp(string email = null, string password = "Pa$$w0rd1")
+        {
+            email ??= Guid.NewGuid().ToString("N") + "@example.org";
+            var client = Factory.CreateClient();
+            var response = await client.PostAsJsonAsync("api/account/register", new { displayName = "Test", email, password, userName = email });
+            var user = await Json(response);
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", user.GetProperty("token").GetString());
+            return (client, user);
+        }
+
+        protected async Task<HttpClient> SignedIn() => (await SignUp()).client;
+
+        protected static async Task<JsonElement> Json(HttpResponseMessage response)
+        {
+            var text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}: {text}");
+            return JsonDocument.Parse(text).RootElement.Clone();
+        }
+
+        protected static async Task<JsonElement> Post(HttpClient client, string url, object body)
+            => await Json(await client.PostAsJsonAsync(url, body));
+
+        protected static async Task<JsonElement> Get(HttpClient client, string url)
+            => await Json(await client.GetAsync(url));
+    }
+}
