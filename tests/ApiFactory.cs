@@ -1,9 +1,11 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,12 +21,19 @@ namespace Tests
     public class ApiFactory : WebApplicationFactory<Program>
     {
         private readonly string _connectionString;
+        private readonly WebApplication _standIns;
+
+        /// <summary>The address of the stand-ins for the outside servers (stubs/Services).</summary>
+        public string StandInsUrl { get; }
 
         public ApiFactory()
         {
             var server = Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
                 ?? "Host=127.0.0.1;Port=5432;Username=postgres";
             _connectionString = new NpgsqlConnectionStringBuilder(server) { Database = "tests_" + Guid.NewGuid().ToString("N") }.ConnectionString;
+            _standIns = StandIns.StandInServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            _standIns.StartAsync().GetAwaiter().GetResult();
+            StandInsUrl = _standIns.Urls.First();
         }
 
         protected override void ConfigureWebHost(IWebHostBuilder builder)
@@ -45,6 +54,7 @@ namespace Tests
                 await scope.ServiceProvider.GetRequiredService<DataContext>().Database.EnsureDeletedAsync();
             }
             await base.DisposeAsync();
+            await _standIns.DisposeAsync();
         }
     }
 
