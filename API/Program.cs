@@ -24,7 +24,8 @@ using Persistence;
 // The handlers write DateTime.Now into timestamp columns.
 AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 
-var builder = WebApplication.CreateBuilder(args);
+// Uploads are kept under the web root and served from it; it is created when missing.
+var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, WebRootPath = "wwwroot" });
 var config = builder.Configuration;
 var services = builder.Services;
 
@@ -41,6 +42,7 @@ services.AddFluentValidationAutoValidation();
 services.AddValidatorsFromAssemblyContaining<MappingProfiles>();
 services.AddHttpContextAccessor();
 services.AddScoped<IUserAccessor, UserAccessor>();
+services.AddScoped<IFotoAccessor, FotoAccessor>();
 services.AddScoped<TokenService>();
 
 AppSettings.Current = config.GetSection("AppSettings").Get<AppSettings>();
@@ -75,6 +77,7 @@ using (var scope = app.Services.CreateScope())
     DbInitializer.Initialize(scope.ServiceProvider.GetRequiredService<DataContext>());
 }
 
+app.UseStaticFiles();
 app.UseAuthentication();
 app.UseAuthorization();
 app.MapControllers();
