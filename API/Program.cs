@@ -44,6 +44,9 @@ services.AddHttpContextAccessor();
 services.AddScoped<IUserAccessor, UserAccessor>();
 services.AddScoped<IFotoAccessor, FotoAccessor>();
 services.AddScoped<TokenService>();
+services.Configure<MailSettings>(config.GetSection("MailSettings"));
+// A singleton, so that the singleton hosted services can take it.
+services.AddSingleton<IMailService, MailService>();
 
 AppSettings.Current = config.GetSection("AppSettings").Get<AppSettings>();
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
@@ -26,12 +27,14 @@ namespace Tests
         /// <summary>The address of the stand-ins for the outside servers (stubs/Services).</summary>
         public string StandInsUrl { get; }
 
+        private readonly int _smtpPort = FreePort();
+
         public ApiFactory()
         {
             var server = Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
                 ?? "Host=127.0.0.1;Port=5432;Username=postgres";
             _connectionString = new NpgsqlConnectionStringBuilder(server) { Database = "tests_" + Guid.NewGuid().ToString("N") }.ConnectionString;
-            _standIns = StandIns.StandInServer.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            _standIns = StandIns.StandInServer.Build(new[] { "--urls", "http://127.0.0.1:0", "--Smtp:Port", _smtpPort.ToString() });
             _standIns.StartAsync().GetAwaiter().GetResult();
             StandInsUrl = _standIns.Urls.First();
         }
@@ -39,6 +42,24 @@ namespace Tests
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             builder.UseSetting("ConnectionStrings:DefaultConnection", _connectionString);
+            builder.UseSetting("MailSettings:Host", "127.0.0.1");
+            builder.UseSetting("MailSettings:Port", _smtpPort.ToString());
+        }
+
+        private static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>The messages that the SMTP stand-in has received.</summary>
+        public async Task<JsonElement[]> Mails()
+        {
+            using var client = new HttpClient();
+            return (await client.GetFromJsonAsync<JsonElement[]>(StandInsUrl + "/smtp/messages"));
         }
 
         public T Db<T>(Func<DataContext, T> read)

@@ -5,7 +5,6 @@ using MediatR;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Persistence;
-using Persistence.Migrations;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;

@@ -37,7 +37,7 @@ namespace Application.SGPersonas
             public async Task<Result<Unit>> Handle(Command request, CancellationToken cancellationToken)
             {
                 var user = await _context.Users.FirstOrDefaultAsync(x => x.UserName == _userAccessor.GetUsername());
-                var personas = await _context.SGPersona.Where(x=>x.DPI==request.SGPersona.DPI).FirstOrDefaultAsync();
+                var personas = await _context.SGPersona.Where(x=>x.DPI==request.SGPersona.DPI.Replace("-","")).FirstOrDefaultAsync();
                 var delegacion = await _context.Delegaciones
                                 .Where(w => w.Id == request.SGPersona.CATDelegacionId)
                                 .FirstOrDefaultAsync();

@@ -10,6 +10,7 @@ namespace StandIns
         {
             var builder = WebApplication.CreateBuilder(args);
             var app = builder.Build();
+            Smtp.Map(app);
             return app;
         }
     }
