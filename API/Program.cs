@@ -3,6 +3,7 @@ using System.Text;
 using System.Text.Json.Serialization;
 using API.Services;
 using Application.Core;
+using Application.ExternalServices;
 using Application.Interfaces;
 using Application.Services;
 using Application.Settings;
@@ -47,6 +48,7 @@ services.AddScoped<TokenService>();
 services.Configure<MailSettings>(config.GetSection("MailSettings"));
 // A singleton, so that the singleton hosted services can take it.
 services.AddSingleton<IMailService, MailService>();
+services.AddHttpClient<Moodle>();
 
 AppSettings.Current = config.GetSection("AppSettings").Get<AppSettings>();
 

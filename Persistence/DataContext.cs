@@ -15,7 +15,6 @@ namespace Persistence
         public DbSet<Foto> Fotos { get; set; }
         public DbSet<SGPersona> SGPersona { get; set; }
         public DbSet<CATDelegacion> Delegaciones { get; set; }
-        public DbSet<CATDelegacion> CATDelegacion { get; set; }
         public DbSet<CATAnio> CATAnios { get; set; }
         public DbSet<CATMes> CATMeses { get; set; }
         public DbSet<EntityByRole> EntityByRole { get; set; }

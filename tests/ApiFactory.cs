@@ -44,6 +44,8 @@ namespace Tests
             builder.UseSetting("ConnectionStrings:DefaultConnection", _connectionString);
             builder.UseSetting("MailSettings:Host", "127.0.0.1");
             builder.UseSetting("MailSettings:Port", _smtpPort.ToString());
+            builder.UseSetting("AppSettings:SiteUrl", StandInsUrl);
+            builder.UseSetting("AppSettings:TokenMoodle", "stand-in-token");
         }
 
         private static int FreePort()

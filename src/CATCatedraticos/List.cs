@@ -61,7 +61,7 @@ namespace Application.CATCatedraticos
                         {
                             Guid = a.Id,
                             FullName = string.Format("{0} {1}", a.FirstName, a.LastName),
-                            Curso = String.Join(",", _context.CATCursos.Where(x => _context.usersCourses.Where(u => u.UserId == a.Id).Select(u => u.CATCursosId).Contains(x.Id)).Select(x => x.Curso)),
+                            Curso = String.Join(",", _context.CATCursos.Where(x => _context.usersCourses.Where(u => u.UserId == a.Id).Select(u => u.CATCursosId).Contains(x.Id)).Select(x => x.Nombre)),
                             DPI = a.CUI,
                             Telephone = a.PhoneNumber,
                             Location = a.Location,

@@ -103,7 +103,7 @@ namespace Application.CATEdicion
                     await _context.SaveChangesAsync(cancellationToken);
                     
 
-                    var catedratico = new CATCatedraticos()
+                    var catedratico = new Domain.CATCatedraticos()
                     {
                         CATEdicionesId = nuevaEdicion.Id,
                         SGPersonaId = request.CATEdiciones.Catedratico

@@ -81,7 +81,7 @@ namespace Application.CATEdicion
 
                         // The link is always re-added, so the sent teacher ends up linked whether
                         // or not it was before.
-                        var guardarCatedratico = new CATCatedraticos(){
+                        var guardarCatedratico = new Domain.CATCatedraticos(){
                             SGPersonaId = request.CATEdiciones.Catedratico,
                             CATEdicionesId = request.CATEdiciones.Id
                         }; 

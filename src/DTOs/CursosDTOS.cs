@@ -41,6 +41,17 @@ namespace Application.DTOs
         public string Nivel { get; set; }
         public int Delegacion { get; set; }
         public string Phone { get; set; }
+        public bool is_active { get; set; }
+        public string ImageCertificateUrl { get; set; }
+        public string Description { get; set; }
+        public DateTime? FechaPago { get; set; }
+        public decimal? Honorarios { get; set; }
+        public string TipoPago { get; set; }
+        public int CATCursosId { get; set; }
+        public int? CatEmpresasServicioAdministradorId { get; set; }
+        public DateTime? fechaLimitePago { get; set; }
+        public decimal? CostoIVA { get; set; }
+        public bool? Vendible { get; set; }
         /// <summary>
         /// Only one edition is held here, so a course that has several must be flattened by whoever
         /// fills this.
@@ -87,6 +98,16 @@ namespace Application.DTOs
         public string TipoCurso { get; set; }
         public string Professor { get; set; }
         public string Delegation { get; set; }
+        public int EditionId { get; set; }
+        public string CodigoCurso { get; set; }
+        public string Modalidad { get; set; }
+        public bool Current { get; set; }
+        public string Nivel { get; set; }
+        public DateTime StartDate { get; set; }
+        public DateTime EndDate { get; set; }
+        public string bannerUrl { get; set; }
+        public string imageUrl { get; set; }
+        public DateTime EnrollCloses { get; set; }
         /// <summary>
         /// Set to an empty list so a course with no editions serializes as an empty array.
         /// </summary>

@@ -32,7 +32,7 @@ namespace Application.ExternalServices
         /// Creates one Moodle user from a person record; the DPI is sent as both username and
         /// idnumber.
         /// </summary>
-        public async Task<string> CreateMoodleUser(SGPersona persona, string password)
+        public async Task<string> CreateMoodleUser(SGPersona persona, string password = null)
         {
             try
             {

@@ -191,7 +191,7 @@ namespace Application.Inscriptions
                     {
                         IdCliente = inscription.AppUserId,
                         Cuenta = Convert.ToString(inscription.CATEdiciones.CodigoCuenta),
-                        CodigoTipoCuenta = Convert.ToInt32(course.CodigoCurso.Substring(0, 1)),
+                        CodigoTipoCuenta = Convert.ToInt32(course.CodigoCurso.Substring(0, 2)),
                         FechaApertura = now,
                         SaldoInicial = montoInscripcion,
                         SaldoActual = montoInscripcion,

@@ -11,6 +11,7 @@ namespace StandIns
             var builder = WebApplication.CreateBuilder(args);
             var app = builder.Build();
             Smtp.Map(app);
+            MoodleStandIn.Map(app);
             return app;
         }
     }

@@ -31,7 +31,7 @@ namespace Application.CAT.CATCursos
             {
                 // This projection is translated into a single SQL query, with the Delegacion and
                 // payment lookups as correlated subqueries. Delegacion is the Clave of the
-                // CATDelegacion row whose Id equals the course's Certificacion, or null if there
+                // delegation row whose Id equals the course's Certificacion, or null if there
                 // is none. FechaPago, Honorarios and TipoPago come from a non-deleted
                 // CATSolicitudAsignacionDocentes row for the course and fall back to their
                 // defaults when there is none.
@@ -40,9 +40,9 @@ namespace Application.CAT.CATCursos
                     Id = a.Id,
                     Nombre = a.Nombre,
                     Modalidad = a.Modalidad,
-                    ImageUrl = a.ImageUrl,
+                    ImageUrl = a.imageUrl,
                     Nivel = a.Nivel,
-                    Delegacion = _context.CATDelegacion.Where(x=>x.Id == a.Certificacion).Select(x=>x.Clave).FirstOrDefault(),
+                    Delegacion = _context.Delegaciones.Where(x=>x.Id == a.Certificacion).Select(x=>x.Clave).FirstOrDefault(),
                     Contacto = a.Contacto,
                     is_active = a.is_active,
                     ImageCertificateUrl = a.ImageCertificateUrl,

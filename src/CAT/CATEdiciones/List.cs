@@ -49,7 +49,7 @@ namespace Application.CAT.CATEdiciones
             public async Task<Result<List<Response>>> Handle(Query request, CancellationToken cancellationToken)
             {
                 List<Response> response = new List<Response>();
-                var catAuthFlow = await _context.CATEdiciones.Where(x => x.CATCursosId == request.CATCursosId).ToListAsync();
+                var catAuthFlow = await _context.CATEdiciones.Where(x => x.CATCursosId == request.CATCursosId).Include(x => x.CATCursos).ToListAsync();
                 if(catAuthFlow.Count() == 0){
                     return Result<List<Response>>.Failure("Edicion no encontrada");
                 }

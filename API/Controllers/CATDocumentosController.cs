@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Mvc;
+
+namespace API.Controllers
+{
+    [Route("api/CATDocumentos")]
+    public class CATDocumentosController : BaseApiController
+    {
+        [HttpGet("ListDocsXStudent")]
+        public async Task<IActionResult> ListDocsXStudent([FromQuery] Application.CATDocumentos.ListDocsXStudent.Query request)
+        {
+            return HandleResult(await Mediator.Send(request));
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Mvc;
+
+namespace API.Controllers
+{
+    [Route("api/CuentaCorriente/Inscriptions")]
+    public class CuentaCorrienteInscriptionsController : BaseApiController
+    {
+        [HttpPost("UnEnrollment")]
+        public async Task<IActionResult> UnEnrollment([FromBody] Application.CuentaCorriente.Inscriptions.UnEnrollment.Command request)
+        {
+            return HandleResponse(await Mediator.Send(request));
+        }
+    }
+}
