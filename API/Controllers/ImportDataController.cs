@@ -11,5 +11,11 @@ namespace API.Controllers
         {
             return HandleResponse(await Mediator.Send(request));
         }
+
+        [HttpPost("CreateAccountAndMovement")]
+        public async Task<IActionResult> CreateAccountAndMovement([FromForm] Application.ImportData.CreateAccountAndMovement.Command request)
+        {
+            return HandleResult(await Mediator.Send(request));
+        }
     }
 }

@@ -131,7 +131,7 @@ namespace Application.Bank
                 }
             
 
-                if (headers.SequenceEqual(currentHeaderStructure))
+                if (!headers.Take(currentHeaderStructure.Length).SequenceEqual(currentHeaderStructure))
                 {
                     File.Delete(exceFile);
                     return Result<List<Response>>.Failure("Estructura del encabezado incorrecta");
@@ -147,7 +147,7 @@ namespace Application.Bank
                     string dpi = Convert.ToString(excelSheets[0].Rows[i][6]);
                     boleta = Convert.ToString(excelSheets[0].Rows[i][3]);
                     status = decimal.TryParse(Convert.ToString(excelSheets[0].Rows[i][7]), out monto);
-                    Domain.RITInap rowExits= this._context.RIBTInap.Where(x => x.Boleta == boleta).FirstOrDefault();
+                    Domain.RITInap rowExits= this._context.RIBTInap.Where(x => x.Boleta == boleta.Replace("-","")).FirstOrDefault();
                 bool successfulConversionInt = DateTime.TryParse(Startdate, out DateTime resultado);
                 if (successfulConversionInt == false)
                 {
@@ -305,7 +305,7 @@ namespace Application.Bank
 
                         foreach (var item in queryCuentas)
                         {
-                            CCTMovimiento transaccionExistente = await this._context.CCTMovimiento.Where(Movimiento => Movimiento.NumeroTransaccion == Convert.ToString(excelSheets[0].Rows[o][3])).FirstOrDefaultAsync();
+                            CCTMovimiento transaccionExistente = await this._context.CCTMovimiento.Where(Movimiento => Movimiento.NumeroTransaccion == boleta.Replace("-", "")).FirstOrDefaultAsync();
                             if (transaccionExistente == null)
                             {
                                 if(codigoTrans != 0)

@@ -63,7 +63,7 @@ namespace Application.CCTMovimientos
                     catch
                     {
                         var query = "select Operacion from CCTTiposDeTransaccion where CodigoTipoTransaccion = {0}";
-                        AccountTransactionType = _context.Database.ExecuteSqlRaw(query, request.CCTMovimiento.CodigoTipoTransaccion);
+                        AccountTransactionType = Convert.ToInt32(_context.Database.SqlQueryRaw<string>(query, request.CCTMovimiento.CodigoTipoTransaccion).AsEnumerable().FirstOrDefault());
                     }
                     AccountData.SaldoActual += (AccountTransactionType * request.CCTMovimiento.Valor);
                     AccountData.FechaUltimoMovimiento = today;

@@ -77,6 +77,7 @@ namespace Application.CCTMovimientos
                         Descripcion = item.Descripcion, 
                         Operacion = item.Operacion, 
                         Valor = item.Valor,
+                        TipoTransaccion = item.TipoTransaccion,
                         SaldoActual = Total
                     });
 

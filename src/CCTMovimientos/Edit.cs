@@ -45,7 +45,7 @@ namespace Application.CCTMovimientos
                 if (AccountData != null)
                 {
                     //Resta el valor debido al cambio de estado del movimiento
-                    var TransactionData = await _context.CCTTiposDeTransaccion.FindAsync(request.CCTMovimiento.NumeroTransaccion);
+                    var TransactionData = await _context.CCTTiposDeTransaccion.FindAsync(request.CCTMovimiento.CodigoTipoTransaccion);
                     var Operation = Convert.ToInt32(TransactionData.Operacion);
 
                     //Busca el movimiento

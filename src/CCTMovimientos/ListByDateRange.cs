@@ -207,7 +207,7 @@ namespace Application.CCTMovimientos
                             break;
                         case 3: //Si NO existe FechaInicial Y NO existe FechaFinal, SI existe TipoCuenta, NO existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account[0].TipoCuenta;
+                            tmpTypeAccount = type_account[0].CodigoTipoCuenta;
                             descCuentas = descCuentas.Where(x => x.Descripcion == type_account[0].Descripcion).ToList();
                             break;
                         case 4: //Si NO existe FechaInicial Y NO existe FechaFinal, NO existe TipoCuenta, SI existe TipoMovimiento
@@ -218,7 +218,7 @@ namespace Application.CCTMovimientos
                             break;
                         case 5: //Si existe FechaInicial Y NO existe FechaFinal, SI existe TipoCuenta, NO existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account1 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account1[0].TipoCuenta;
+                            tmpTypeAccount = type_account1[0].CodigoTipoCuenta;
                             descMovimientos = descMovimientos.Where(x => x.Fecha == filterDate).ToList();
                             descCuentas = descCuentas.Where(x => x.Fecha == filterDate ).ToList();
                             descCuentas = descCuentas.Where(x => x.Descripcion == type_account1[0].Descripcion).ToList();
@@ -231,7 +231,7 @@ namespace Application.CCTMovimientos
                             break;
                         case 7: //Si existe FechaInicial Y NO existe FechaFinal, SI existe TipoCuenta, SI existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account2 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account2[0].TipoCuenta;
+                            tmpTypeAccount = type_account2[0].CodigoTipoCuenta;
                             List<int> ids2 = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number2 = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento && ids2.Contains(x.CodigoTipoTransaccion)).ToListAsync();
                             descMovimientos = descMovimientos.Where(x => x.Fecha == filterDate && x.Descripcion == request._Form.TipoMovimiento).ToList();
@@ -239,7 +239,7 @@ namespace Application.CCTMovimientos
                             break;
                         case 8: //Si existe FechaInicial Y SI existe FechaFinal, SI existe TipoCuenta, NO existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account3 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account3[0].TipoCuenta;
+                            tmpTypeAccount = type_account3[0].CodigoTipoCuenta;
                             descMovimientos = descMovimientos.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1).ToList();
                             descCuentas = descCuentas.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1).ToList();
                             descCuentas = descCuentas.Where(x => x.Descripcion == type_account3[0].Descripcion).ToList();
@@ -252,7 +252,7 @@ namespace Application.CCTMovimientos
                             break;
                         case 10: //Si existe FechaInicial Y SI existe FechaFinal, SI existe TipoCuenta, SI existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account4 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account4[0].TipoCuenta;
+                            tmpTypeAccount = type_account4[0].CodigoTipoCuenta;
                             List<int> ids4 = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number4 = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento
                                                                                && ids4.Contains(x.CodigoTipoTransaccion)).ToListAsync();
@@ -262,7 +262,7 @@ namespace Application.CCTMovimientos
                             break;
                         case 11: //Si NO existe FechaInicial Y NO existe FechaFinal, SI existe TipoCuenta, SI existe TipoMovimiento.
                             List<Domain.CCTTiposDeCuenta> type_account5 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account5[0].TipoCuenta;
+                            tmpTypeAccount = type_account5[0].CodigoTipoCuenta;
                             List<int> ids5 = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number5 = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento
                                                                                && ids5.Contains(x.CodigoTipoTransaccion)).ToListAsync();
@@ -363,7 +363,7 @@ namespace Application.CCTMovimientos
                     );
                     return Result<List<ResponseData>>.Success(datos);
                 } else { 
-                    return Result <List<ResponseData>>.Fail("No se encontraron movimientos relacionados con el filtro.");
+                    return Result <List<ResponseData>>.Failure("No se encontraron movimientos relacionados con el filtro.");
                 }  
             }
         }

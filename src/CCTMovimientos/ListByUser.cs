@@ -49,12 +49,12 @@ namespace Application.CCTMovimientos
                 int i = 0;
                 SetQuery.SetQuerys find = new SetQuery.SetQuerys();
 
-                var list = await find.GetUserAccountsAsync<string[]>();
+                var list = await find.GetUserAccountsAsync<string[]>(_context, _userAccessor.GetUsername());
 
                 foreach (var x in list) { 
                     data.Add(
                         new DataRes{
-                            Id = i+1, 
+                            Id = ++i, 
                             idCliente = x[0],
                             cuenta = x[1],
                             Descripcion = x[2],
@@ -66,7 +66,7 @@ namespace Application.CCTMovimientos
                 if (data != null) {
                     return Result<List<DataRes>>.Success(data);
                 }
-                return Result <List<DataRes>>.Fail("No se encontraron movimientos relacionados con el filtro.");
+                return Result <List<DataRes>>.Failure("No se encontraron movimientos relacionados con el filtro.");
             }
         }
     }

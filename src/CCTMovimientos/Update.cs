@@ -42,7 +42,7 @@ namespace Application.CCTMovimientos
             {
                 var user = await _context.Users.FirstOrDefaultAsync(x => x.UserName == _userAccessor.GetUsername());
                 var fecha = DateTime.Now;
-                var movimiento = await _context.CCTMovimiento.FindAsync(request.Id);
+                var movimiento = await _context.CCTMovimiento.FirstOrDefaultAsync(x => x.Id == request.Id);
 
                 if (movimiento == null)
                 {

@@ -6,6 +6,7 @@ using Application.Core;
 using FluentValidation;
 using MediatR;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 using Persistence;
 namespace Application.CCTPlanCuota
 {
@@ -26,9 +27,8 @@ namespace Application.CCTPlanCuota
             }
             public async Task<Result<Unit>> Handle(Command request, CancellationToken cancellationToken)
             {
-                // FindAsync takes the key values in the order of the entity's key definition, so
-                // the course id comes first and the edition id second.
-                var cur =  await _context.CCTPlanCuotas.FindAsync(request.CATCursoId,request.CATEdicionId);
+                // The plan is found by its Id, sent as CATCursoId, within the edition.
+                var cur =  await _context.CCTPlanCuotas.FirstOrDefaultAsync(x => x.Id == request.CATCursoId && x.CATEdicionesId == request.CATEdicionId);
 
                 if (cur == null) 
                 {

@@ -50,6 +50,7 @@ namespace Application.CCTPlanCuota
             public decimal Monto { get; set; }
             public string Cuenta { get; set; }
             public string Transaccion { get; set; }
+            public int codigoTransaccion { get; set; }
             public DateTime? Fecha { get; set; }
             public string AplicaInscripcion { get; set; }
             public string ProcesoCargoAplicado { get; set; }

@@ -61,13 +61,13 @@ namespace Application.CCTPlanCuota
                             Curso =curso.CATCursos.Nombre,
                             Edicion=curso.NombreEdicion,
                             Monto=item.Monto,
-                            Transaccion = cursoass.Where(x => x.codigoTransaccion == item.CodigoTipoTransaccion).Select(x=> x.tipoTransaccion).First(),
+                            Transaccion = cursoass.Where(x => x.codigoTransaccion == item.CodigoTipoTransaccion).Select(x=> x.Transaccion).First(),
                             Cuenta=curso.CodigoCuenta,
                             Fecha=item.FechaCobroProgramado,
-                            AplicaInscripcion = cursoass.Where(x => x.id == item.Id).Select(x=> x.aplicaEnInscripcion).First(),
-                            ProcesoCargoAplicado = cursoass.Where(x=>x.id == item.Id).Select(x=> x.procesoCargoAplicado).First(),
+                            AplicaInscripcion = cursoass.Where(x => x.Id == item.Id).Select(x=> x.AplicaInscripcion).First(),
+                            ProcesoCargoAplicado = cursoass.Where(x=>x.Id == item.Id).Select(x=> x.ProcesoCargoAplicado).First(),
                             FechaRegistro =item.FechaRegistro,
-                            UsuarioRegistra = cursoass.Where(x=>x.id == item.Id).Select(x=> x.nombreCompletoUsuarioRegistra).First(),  
+                            UsuarioRegistra = cursoass.Where(x=>x.Id == item.Id).Select(x=> x.nombreCompletoUsuarioRegistra).First(),  
                         });
                     }
 

@@ -28,12 +28,12 @@ namespace Application.CCTPlanCuota
 
             }
             /// <summary>
-            /// Looks up the plan using CATEdicionesId as the key value, then copies the DTO onto
+            /// Looks up the plan by its Id, then copies the DTO onto
             /// the tracked entity.
             /// </summary>
             public async Task<Result<Unit>> Handle(Command request, CancellationToken cancellationToken)
             {
-                var curso = await _context.CCTPlanCuotas.FindAsync(request.CCTPlanCuotas.CATEdicionesId);
+                var curso = await _context.CCTPlanCuotas.FindAsync(request.CCTPlanCuotas.Id);
                 // A missing plan gives a null result, not a Failure.
                 if (curso == null) return null;
 

@@ -34,6 +34,7 @@ namespace Application.Core
             CreateMap<MELRATRADepartamento, Domain.MELRATRADepartamento>(); 
             CreateMap<MELRATRAMunicipio, Domain.MELRATRAMunicipio>(); 
             CreateMap<CCTPlanCuotas, Domain.CCTPlanCuotas>(); 
+            CreateMap<Application.DTOs.CCTPlanCuotasDto, Domain.CCTPlanCuotas>();
             CreateMap<CATModulos, Domain.CATModulos>(); 
             CreateMap<CATEdiciones, Domain.CATEdiciones>(); 
 

@@ -149,7 +149,7 @@ namespace Application.ImportData
                     firstRow[i] = Convert.ToString(excelSheets[0].Rows[0][i]).ToUpper();
                 };
 
-                if (firstRow.SequenceEqual(comparingFirstRow))
+                if (!firstRow.Take(comparingFirstRow.Length).SequenceEqual(comparingFirstRow))
                 {
                     File.Delete(absolutePath);
                     return Result<List<Response>>.Failure("Estructura del encabezado incorrecta");
@@ -265,7 +265,7 @@ namespace Application.ImportData
                     {
                         //Second query to get operacion directly from database
                         string cta = "select Operacion from CCTTiposDeTransaccion where CodigoTipoTransaccion ={0}";
-                        c = _context.Database.ExecuteSqlRaw(cta, numberTransaction);
+                        c = Convert.ToInt32(_context.Database.SqlQueryRaw<string>(cta, numberTransaction).AsEnumerable().FirstOrDefault());
                     }
 
 

@@ -1,17 +1,68 @@
+using Application.CCTPlanCuota;
 using Domain;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore;
 using Persistence;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Application.SetQuery
 {
     public class SetQuerys
     {
         private readonly DataContext _context;
+        public SetQuerys()
+        {
+        }
+
         public SetQuerys(DataContext context)
         {
             _context = context;
+        }
+
+        /// <summary>
+        /// The accounts of the user with this user name, each as the text columns IdCliente,
+        /// Cuenta, Descripcion, CodigoTipoCuenta, SaldoActual and FechaUltimoMovimiento.
+        /// </summary>
+        public async Task<List<T>> GetUserAccountsAsync<T>(DataContext context, string userName)
+        {
+            var cuentas = await context.CCTCuenta
+                .Join(context.Users, cuenta => cuenta.IdCliente, user => user.Id, (cuenta, user) => new { cuenta, user })
+                .Where(x => x.user.UserName == userName)
+                .Select(x => x.cuenta)
+                .OrderBy(x => x.Cuenta)
+                .ToListAsync();
+            return cuentas.Select(x => (T)(object)new string[] {
+                x.IdCliente, x.Cuenta, x.Descripcion, x.CodigoTipoCuenta.ToString(),
+                x.SaldoActual.ToString(), x.FechaUltimoMovimiento.ToString("dd/MM/yyyy")
+            }).ToList();
+        }
+
+        /// <summary>
+        /// One row per fee plan, with its course, edition, account, transaction type and the user
+        /// who registered it.
+        /// </summary>
+        public async Task<List<DetailDuesList.DetaildDues>> GetCCTDetilDues()
+        {
+            var planes = await _context.CCTPlanCuotas.Include(x => x.CATEdiciones.CATCursos).OrderBy(x => x.Id).ToListAsync();
+            return planes.Select(x => new DetailDuesList.DetaildDues
+            {
+                Id = x.Id,
+                Curso = x.CATEdiciones.CATCursos.Nombre,
+                Edicion = x.CATEdiciones.NombreEdicion,
+                Monto = x.Monto,
+                Cuenta = x.CATEdiciones.CodigoCuenta,
+                Transaccion = getTransactionName(x.CodigoTipoTransaccion),
+                codigoTransaccion = x.CodigoTipoTransaccion,
+                Fecha = x.FechaCobroProgramado,
+                AplicaInscripcion = x.AplicaenInscripcion,
+                ProcesoCargoAplicado = x.ProcesoCargosAplicado,
+                FechaRegistro = x.FechaRegistro,
+                UsuarioRegistra = getUserName(x.UsarioRegistra),
+                nombreCompletoUsuarioRegistra = getFullName(x.UsarioRegistra)
+            }).ToList();
         }
 
         public string getUserName(string userId)
