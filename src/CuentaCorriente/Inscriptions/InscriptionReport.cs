@@ -50,11 +50,11 @@ namespace Application.CuentaCorriente.Inscriptions
             /// <summary>
             /// Lowercases, trims and strips acute accents and diaeresis so "José" and "jose"
             /// compare equal. Ñ is only lowercased, never folded to n, so "ñ" and "n" stay
-            /// distinct.
+            /// distinct. A missing text compares as empty.
             /// </summary>
             private string Limpiatilde(string texto)
             {
-                return texto
+                return (texto ?? "")
                     .Trim()
                     .ToLower()
                     .Replace("á", "a")
@@ -154,10 +154,7 @@ namespace Application.CuentaCorriente.Inscriptions
                     var textoConsultado = Limpiatilde(request._Form.iconsulta);
 
                     // The filter runs in memory after the whole join has been loaded, so every
-                    // enrolment row is fetched before any narrowing. Limpiatilde calls Trim on
-                    // each field, so a null string field in any row makes this predicate throw;
-                    // because || stops at the first match, a row only fails if no earlier field
-                    // matched.
+                    // enrolment row is fetched before any narrowing.
                     consulta = consulta.Where(x =>
                        Limpiatilde(x.cuenta).Contains(textoConsultado) ||
                        Limpiatilde(x.Ediciones.ToString()).Contains(textoConsultado) ||
