@@ -46,6 +46,7 @@ services.AddScoped<IUserAccessor, UserAccessor>();
 services.AddScoped<IFotoAccessor, FotoAccessor>();
 services.AddScoped<TokenService>();
 services.Configure<MailSettings>(config.GetSection("MailSettings"));
+services.Configure<Application.DTOs.AppConfiguration>(config.GetSection("AppConfiguration"));
 // A singleton, so that the singleton hosted services can take it.
 services.AddSingleton<IMailService, MailService>();
 services.AddHttpClient<Moodle>();

@@ -46,7 +46,7 @@ namespace Application.CCTExoneracion
                 request.CCTExoneraciones.aprobado_por = user.Id;
                 request.CCTExoneraciones.fecha_de_aprobacion = DateTime.Now;
 
-                CCTExoneraciones CCTExoneraciones = await _context.CCTExoneraciones.FindAsync(request.CCTExoneraciones.Idcontrol);
+                CCTExoneraciones CCTExoneraciones = await _context.CCTExoneraciones.Include(x => x.CATEdiciones.CATCursos).FirstOrDefaultAsync(x => x.Idcontrol == request.CCTExoneraciones.Idcontrol);
 
                 CCTExoneraciones exoneracionEncontrada = await _context.CCTExoneraciones
                     .Where(x => x.Idcontrol == request.CCTExoneraciones.Idcontrol)
@@ -64,14 +64,12 @@ namespace Application.CCTExoneracion
                 CCTExoneraciones.Estado = request.CCTExoneraciones.Estado;
 
                 //Afecta la cuenta
-                var cuenta = await _context.CCTCuenta.Where(w => w.IdCliente == CCTExoneraciones.solicitado_por).SingleOrDefaultAsync();
+                var cuenta = await _context.CCTCuenta.Where(w => w.IdCliente == CCTExoneraciones.UserAlumnoId && w.Cuenta == CCTExoneraciones.CATEdiciones.CodigoCuenta).SingleOrDefaultAsync();
                 var abonoExoneracion = (double)(((double)CCTExoneraciones.porcentaje_de_solicitud / 100) * (double)cuenta.SaldoActual);
                 decimal nuevoSaldoDelAbono = (decimal)(cuenta.SaldoActual - (decimal)abonoExoneracion);
                 cuenta.SaldoActual = nuevoSaldoDelAbono;
-                operacion.CreateMovement(request.CCTExoneraciones.solicitado_por, cuenta.Cuenta, 2, nuevoSaldoDelAbono, $"{CCTExoneraciones.CATEdiciones.CATCursos.CodigoCurso}-EX{CCTExoneraciones.Idcontrol}",0,0);
+                var result = operacion.CreateMovement(cuenta.IdCliente, cuenta.Cuenta, 2, (decimal)abonoExoneracion, $"{CCTExoneraciones.CATEdiciones.CATCursos.CodigoCurso}-EX{CCTExoneraciones.Idcontrol}",0,0);
 
-
-                var result = await _context.SaveChangesAsync() > 0;
 
                 if (!result)
                     return Result<Unit>.Failure("Error al aplicar la exoneración de pago a la cuenta del usuario");

@@ -1,4 +1,6 @@
 using Application.CCTPlanCuota;
+using Application.CCTExoneracion;
+using Application.TranslateHelpers;
 using Domain;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Identity.EntityFrameworkCore;
@@ -99,6 +101,41 @@ namespace Application.SetQuery
         {
             var persona = _context.SGPersona.Where(x => x.NIT == nit).Where(x => x.DPI == dpi).FirstOrDefault();
             return persona != null ? true : false;
+        }
+
+        // The detailed exemptions of one course (CATCursos.Id), with names and the state as text.
+        public async Task<List<DetailedIndividualList.DetailedIndividualInfo>> ListExoneradosIndividualDetallada(DataContext context, int id)
+        {
+            var nombres = new SetQuerys(context);
+            var exoneraciones = await context.CCTExoneraciones.Include(x => x.CATEdiciones.CATCursos)
+                .Where(x => x.CATEdiciones.CATCursosId == id).OrderBy(x => x.Idcontrol).ToListAsync();
+            var response = new List<DetailedIndividualList.DetailedIndividualInfo>();
+            foreach (var item in exoneraciones)
+            {
+                var operaciones = context.CCTExoneracionesTransXCursos.Find(item.Transacciones)?.Transacciones;
+                response.Add(new DetailedIndividualList.DetailedIndividualInfo
+                {
+                    IdControl = item.Idcontrol,
+                    CursoId = item.CATEdiciones.CATCursosId,
+                    NombreCurso = item.CATEdiciones.CATCursos.Nombre,
+                    Alumno = nombres.getFullName(item.UserAlumnoId),
+                    AppUserIdAlumno = item.UserAlumnoId,
+                    Operaciones = operaciones,
+                    OperacionesDetalle = operaciones?.Replace(";", " , "),
+                    AppUserIdSolicitadoPor = item.solicitado_por,
+                    SolicitadoPor = nombres.getFullName(item.solicitado_por),
+                    AppUserIdAprobadoPor = item.aprobado_por,
+                    AprobadoPor = nombres.getFullName(item.aprobado_por),
+                    fecha_de_solicitud = item.fecha_de_solicitud,
+                    fecha_de_aprobacion = item.fecha_de_aprobacion,
+                    Estado = item.Estado,
+                    TipoEstado = TranslateEstado.Exoneracion(item.Estado),
+                    Comentario = item.Comentario,
+                    razon_de_solicitud = item.razon_de_solicitud,
+                    porcentaje_de_solicitud = item.porcentaje_de_solicitud
+                });
+            }
+            return response;
         }
     }
 }
