@@ -3,6 +3,7 @@ using System.Text;
 using System.Text.Json.Serialization;
 using API.Services;
 using Application.Core;
+using Application.DTOs;
 using Application.ExternalServices;
 using Application.Interfaces;
 using Application.Services;
@@ -47,6 +48,7 @@ services.AddScoped<IFotoAccessor, FotoAccessor>();
 services.AddScoped<TokenService>();
 services.Configure<MailSettings>(config.GetSection("MailSettings"));
 services.Configure<Application.DTOs.AppConfiguration>(config.GetSection("AppConfiguration"));
+services.Configure<FileSettings>(config.GetSection("FileSettings"));
 // A singleton, so that the singleton hosted services can take it.
 services.AddSingleton<IMailService, MailService>();
 services.AddHttpClient<Moodle>();
@@ -56,6 +58,10 @@ AppSettings.Current = config.GetSection("AppSettings").Get<AppSettings>();
 services.AddIdentityCore<AppUser>(opt =>
     {
         opt.Password.RequireNonAlphanumeric = false;
+        // The agreement import (CAT_Convenios/ImportData) creates its users with a default password
+        // of capitals and underscores.
+        opt.Password.RequireDigit = false;
+        opt.Password.RequireLowercase = false;
         opt.User.RequireUniqueEmail = true;
     })
     .AddRoles<IdentityRole>()

@@ -9,7 +9,7 @@ using Application.Core;
 using Application.DTOs;
 using Microsoft.EntityFrameworkCore;
 using System;
-using Application.Util;
+using Application.Utility;
 
 namespace Application.CAT_Convenios
 {

@@ -274,9 +274,9 @@ namespace Application.CAT_Convenios
                         {
                             response.Add(new ResponseDto { Information = $"La persona en la fila {currentRow} ya se encuentra inscrita en esta edición" });
                         }
-                        else if(convenio.Participantes < excelSheet.Rows.Count)
+                        else if(convenio.Participantes < excelSheet.Rows.Count - 1)
                         {
-                            response.Add(new ResponseDto { Information = $"La cantidad de participantes permitida ({convenio.Participantes}) es menor a la enviada en el archivo excel ({excelSheet.Rows.Count})." });
+                            response.Add(new ResponseDto { Information = $"La cantidad de participantes permitida ({convenio.Participantes}) es menor a la enviada en el archivo excel ({excelSheet.Rows.Count - 1})." });
                         }
                         else
                         {
@@ -336,7 +336,7 @@ namespace Application.CAT_Convenios
                             if (_toolBox.getIdUser(helperCode) > 0)
                             {
                                 // Registrar el curso al usuario
-                                await _moodle.enrollStudentToCourse("5", userId.ToString(), edicion.CATCursosId.ToString());
+                                await _moodle.enrollStudentToCourse("5", _toolBox.getIdUser(helperCode).ToString(), edicion.Id.ToString());
                             }
                             else
                             {
@@ -346,7 +346,7 @@ namespace Application.CAT_Convenios
                                 _toolBox.getIdUser(helperCode);
 
                                 // Registrar el curso al usuario
-                                await _moodle.enrollStudentToCourse("5", userId.ToString(), edicion.CATCursosId.ToString());
+                                await _moodle.enrollStudentToCourse("5", _toolBox.getIdUser(helperCode).ToString(), edicion.Id.ToString());
                             }
                         }
                     }

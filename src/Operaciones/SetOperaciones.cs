@@ -48,7 +48,7 @@ namespace Application.Operaciones
         /// Returns false without writing anything when IdUser or Cuenta is an empty string or no
         /// user is logged in. An empty NumeroTransaccion is stored as null.
         /// </summary>
-        public bool CreateMovement(string IdUser, string Cuenta,   int Code ,decimal Valor,string NumeroTransaccion,int NumeroDocumentoContable, int TipoPago=0)
+        public bool CreateMovement(string IdUser, string Cuenta,   int Code ,decimal Valor,string NumeroTransaccion,int NumeroDocumentoContable = 0, int TipoPago=0)
         {
             if(IdUser=="" || Cuenta == "")
             {
