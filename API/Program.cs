@@ -47,7 +47,7 @@ services.AddScoped<IUserAccessor, UserAccessor>();
 services.AddScoped<IFotoAccessor, FotoAccessor>();
 services.AddScoped<TokenService>();
 services.Configure<MailSettings>(config.GetSection("MailSettings"));
-services.Configure<Application.DTOs.AppConfiguration>(config.GetSection("AppConfiguration"));
+services.Configure<AppConfiguration>(config.GetSection("AppConfiguration"));
 services.Configure<FileSettings>(config.GetSection("FileSettings"));
 // A singleton, so that the singleton hosted services can take it.
 services.AddSingleton<IMailService, MailService>();
