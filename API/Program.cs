@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Text.Json.Serialization;
 using API.Services;
+using Application;
 using Application.Core;
 using Application.DTOs;
 using Application.ExternalServices;
@@ -37,7 +38,10 @@ services.AddControllers(opt =>
     opt.Filters.Add(new AuthorizeFilter(policy));
 }).AddJsonOptions(opt => opt.JsonSerializerOptions.ReferenceHandler = ReferenceHandler.IgnoreCycles);
 
-services.AddDbContext<DataContext>(opt => opt.UseNpgsql(config.GetConnectionString("DefaultConnection")));
+// Records read as tuples: PDFStudentsGrade projects a row into a ValueTuple, which Npgsql sends
+// as a PostgreSQL record.
+services.AddDbContext<DataContext>(opt => opt.UseNpgsql(config.GetConnectionString("DefaultConnection"),
+    npgsql => npgsql.ConfigureDataSource(dataSource => dataSource.EnableRecordsAsTuples())));
 services.AddMediatR(cfg => cfg.RegisterServicesFromAssembly(typeof(MappingProfiles).Assembly));
 services.AddAutoMapper(cfg => { }, typeof(MappingProfiles).Assembly);
 services.AddFluentValidationAutoValidation();
@@ -52,6 +56,13 @@ services.Configure<FileSettings>(config.GetSection("FileSettings"));
 // A singleton, so that the singleton hosted services can take it.
 services.AddSingleton<IMailService, MailService>();
 services.AddHttpClient<Moodle>();
+services.Configure<DocsSettings>(config.GetSection("DocsSettings"));
+services.Configure<Signbox>(config.GetSection("Signbox"));
+// The daily work (fee plans, lost receipts, agreements to expire) and the work queued on
+// IBackgroundTaskQueue, which holds at most 100 waiting items.
+services.AddSingleton<IBackgroundTaskQueue>(_ => new BackgroundTaskQueue(100));
+services.AddHostedService<TimedHostedService>();
+services.AddHostedService<QueuedHostedService>();
 
 AppSettings.Current = config.GetSection("AppSettings").Get<AppSettings>();
 

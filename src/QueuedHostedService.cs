@@ -23,6 +23,8 @@ namespace Application
             _logger.LogInformation(
                 $"Queued Hosted Service is running. blah blah blah Blah blah blah " + "Tap W to add a work item to the background queue. blah blah blah");
 
+            await BackgroundProcessing(stoppingToken);
+
             while (!stoppingToken.IsCancellationRequested)
             {
                 _logger.LogDebug($"\n\n\n\n\n\n se esta realizando la tarea");

@@ -66,6 +66,10 @@ namespace Application
 
                 RecoverInvoices _recoverInvoices = new RecoverInvoices(context2, _signbox, _docSettings);
                 _recoverInvoices.RecoverInvoicesLost();
+
+                // A mail that cannot be sent is logged; thrown out of the timer, it would end the program.
+                try { new NotifiedEnquiryExpired(_context, _env, _mailService).GetEnquiriesToExpire().GetAwaiter().GetResult(); }
+                catch (Exception ex) { _logger.LogError(ex, "Agreements to expire not notified."); }
             }
         }
 

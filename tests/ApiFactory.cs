@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -29,6 +30,9 @@ namespace Tests
 
         private readonly int _smtpPort = FreePort();
 
+        /// <summary>Where the documents are filed (DocsSettings:Directory); removed at the end.</summary>
+        public string DocsDirectory { get; } = Path.Combine(Path.GetTempPath(), "docs_" + Guid.NewGuid().ToString("N"));
+
         public ApiFactory()
         {
             var server = Environment.GetEnvironmentVariable("ConnectionStrings__DefaultConnection")
@@ -46,6 +50,8 @@ namespace Tests
             builder.UseSetting("MailSettings:Port", _smtpPort.ToString());
             builder.UseSetting("AppSettings:SiteUrl", StandInsUrl);
             builder.UseSetting("AppSettings:TokenMoodle", "stand-in-token");
+            builder.UseSetting("Signbox:URLAPI", StandInsUrl + "/signbox/sign");
+            builder.UseSetting("DocsSettings:Directory", DocsDirectory);
         }
 
         private static int FreePort()
@@ -78,6 +84,7 @@ namespace Tests
             }
             await base.DisposeAsync();
             await _standIns.DisposeAsync();
+            if (Directory.Exists(DocsDirectory)) Directory.Delete(DocsDirectory, true);
         }
     }
 

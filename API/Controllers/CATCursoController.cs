@@ -60,6 +60,18 @@ namespace API.Controllers
             return HandleResult(await Mediator.Send(request));
         }
 
+        [HttpGet("ListStudentsGrade")]
+        public async Task<IActionResult> ListStudentsGrade([FromQuery] Application.CATCurso.ListStudentsGrade.Query request)
+        {
+            return HandleResult(await Mediator.Send(request));
+        }
+
+        [HttpGet("PDFStudentsGrade")]
+        public async Task<IActionResult> PDFStudentsGrade([FromQuery] Application.CATCurso.PDFStudentsGrade.Query request)
+        {
+            return HandleResult(await Mediator.Send(request));
+        }
+
         [HttpPost("Update")]
         public async Task<IActionResult> Update([FromForm] Application.CATCurso.Update.Command request)
         {

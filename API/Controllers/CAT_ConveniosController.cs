@@ -65,5 +65,11 @@ namespace API.Controllers
         {
             return HandleResult(await Mediator.Send(request));
         }
+
+        [HttpGet("ListLostInvoices")]
+        public async Task<IActionResult> ListLostInvoices([FromQuery] Application.CAT_Convenios.ListLostInvoices.Query request)
+        {
+            return HandleResult(await Mediator.Send(request));
+        }
     }
 }

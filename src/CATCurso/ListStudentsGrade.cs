@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Application.Core;
-using Application.Errors;
 using Application.Interfaces;
 using Domain;
 using MediatR;

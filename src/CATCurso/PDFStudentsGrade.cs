@@ -62,7 +62,7 @@ namespace Application.CATCurso
                         // work on separate streams.
                         PdfDocument pdf = new PdfDocument(new PdfReader(memoryStream), new PdfWriter(memoryStream));
 
-                        pdf.CloseWriter();
+                        pdf.Close();
                         byte[] allbytes = memoryStream.ToArray();
                         MemoryStream output = new MemoryStream();
                         PdfReader reader = new PdfReader(new MemoryStream(allbytes));

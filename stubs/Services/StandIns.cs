@@ -12,6 +12,7 @@ namespace StandIns
             var app = builder.Build();
             Smtp.Map(app);
             MoodleStandIn.Map(app);
+            Signbox.Map(app);
             return app;
         }
     }

@@ -23,8 +23,8 @@ namespace iText.Kernel.Pdf
     }
 
     /// <summary>
-    /// The template PDF that the reader holds, opened for change; closing it writes the whole
-    /// document into the writer's stream and closes that stream.
+    /// The template PDF that the reader holds, opened for change, or a new one; closing it writes
+    /// the whole document into the writer's stream and closes that stream.
     /// </summary>
     public class PdfDocument
     {
@@ -37,7 +37,14 @@ namespace iText.Kernel.Pdf
             _writer = writer;
         }
 
-        internal void Close() => Pdf.Save(_writer.Stream, true);
+        /// <summary>A new, empty document, written into the writer's stream when it is closed.</summary>
+        public PdfDocument(PdfWriter writer)
+        {
+            Pdf = new PdfSharp.Pdf.PdfDocument();
+            _writer = writer;
+        }
+
+        public void Close() => Pdf.Save(_writer.Stream, true);
     }
 }
 
