@@ -18,7 +18,9 @@ namespace Tests
         private static readonly Random Rng = new();
         internal static string Unique(string text) => text + " " + Guid.NewGuid().ToString("N")[..8];
         // Course codes start with their two-digit account type.
-        internal static string Prefix() => Rng.Next(10, 100).ToString();
+        // Prefixes 31 and up, which no other test's course codes use.
+        private static int _prefix = 30;
+        internal static string Prefix() => System.Threading.Interlocked.Increment(ref _prefix).ToString();
 
         internal static async Task<JsonElement> CreateCourse(HttpClient client, string prefix, string name, int nivel = 17, string modalidad = "Virtual")
         {
