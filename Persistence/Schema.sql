@@ -62,3 +62,47 @@ FROM (
         ORDER BY x."Id" LIMIT 1
     ) k ON true
 ) t;
+
+-- One row per enrolment: its edition (the Moodle course), the course and the enrolled person.
+CREATE VIEW "ReportEnrollment" AS
+SELECT e."Id" AS "CourseId", i."Id" AS "EnrollmentId", i."Id" AS "ReportEnrollmentId",
+       c."CodigoCurso" AS "Code", e."FechaDeInicioDuracion" AS "fechaini", e."CodigoCuenta" AS "CodigoIns",
+       p."Nombres" || ' ' || p."Apellidos" AS "FullName", p."Apellidos" AS "LastName", p."DPI",
+       c."Nombre" AS "CourseName", e."NumeroEdicion"::text AS "NumberEdition", e."NombreEdicion" AS "Edition",
+       i."FechaCreacion"
+FROM "CATInscripciones" i
+JOIN "CATEdiciones" e ON e."Id" = i."CATEdicionesId"
+JOIN "CATCursos" c ON c."Id" = e."CATCursosId"
+JOIN "SGPersona" p ON p."AppUserId" = i."AppUserId";
+
+CREATE FUNCTION dbo.procEnrollmentReport() RETURNS SETOF "ReportEnrollment"
+LANGUAGE sql STABLE AS $$ SELECT * FROM "ReportEnrollment" ORDER BY "ReportEnrollmentId" $$;
+
+-- The enrolment registration report: each enrolment with the person, the edition and the course;
+-- dates and flags as text.
+CREATE VIEW dbo."EnrollmentRegistration" AS
+SELECT i."Id", p."AppUserId", p."DPI", p."Nombres", p."Apellidos", p."Nombres" || ' ' || p."Apellidos" AS "NombreCompleto",
+       p."FechaNacimiento", p."Genero", p."IdentidadCultural", p."ComunidadLinguistica", p."NIT", p."Nacionalidad",
+       p."NumeroPasaporte", p."ReDepartamento", p."ReMunicipio", p."Celular", p."ProGradoAcademico",
+       p."ProProfesionUOficio", p."ProColegioProfesional", p."ProNumeroColegiado", p."LabActividadEconomica",
+       p."LabEntidad", p."LabDependencia", p."LabPuestoFuncional", p."LabRenglon", p."LabEmpresa", p."LabTelefono",
+       e."NumeroEdicion", e."CodigoCuenta",
+       e."FechaDeInicioInscripcion"::date::text AS "FechaDeInicioInscripcion",
+       e."FechaDeFinalizacionInscripcion"::date::text AS "FechaDeFinalizacionInscripcion",
+       e."FechaDeInicioDuracion"::date::text AS "FechaDeInicioDuracion",
+       e."FechaDeFinalizacionDuracion"::date::text AS "FechaDeFinalizacionDuracion",
+       e."CupoActual", e."EdicionEspecial"::text AS "EdicionEspecial", e."PreInscripcion"::text AS "PreInscripcion",
+       e."AprobadoPor", i."Estado"::text AS "Estado", c."CodigoCurso", c."Nombre", c."Objetivos", c."Nivel",
+       c."Modalidad", c."Contacto", i."FechaCreacion" AS "FechaRegistroCreacion"
+FROM "CATInscripciones" i
+JOIN "CATEdiciones" e ON e."Id" = i."CATEdicionesId"
+JOIN "CATCursos" c ON c."Id" = e."CATCursosId"
+JOIN "SGPersona" p ON p."AppUserId" = i."AppUserId";
+
+-- The registration report of the enrolments made in one year; a null year gives all years.
+CREATE FUNCTION fnEnrollmentReport(report_year int) RETURNS SETOF dbo."EnrollmentRegistration"
+LANGUAGE sql STABLE AS $$
+    SELECT * FROM dbo."EnrollmentRegistration"
+    WHERE report_year IS NULL OR EXTRACT(YEAR FROM "FechaRegistroCreacion") = report_year
+    ORDER BY "Id"
+$$;

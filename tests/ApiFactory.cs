@@ -52,6 +52,8 @@ namespace Tests
             builder.UseSetting("AppSettings:TokenMoodle", "stand-in-token");
             builder.UseSetting("Signbox:URLAPI", StandInsUrl + "/signbox/sign");
             builder.UseSetting("DocsSettings:Directory", DocsDirectory);
+            builder.UseSetting("AppSettings:GradesUrl", StandInsUrl + "/cursos/local/api/operations.php");
+            builder.UseSetting("AppSettings:GradesToken", "stand-in-token");
         }
 
         private static int FreePort()

@@ -1,6 +1,8 @@
+using Application.ExternalServices.DTOs;
 using Application.Settings;
 using Domain;
 using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Linq;
 using Persistence;
 using System;
 using System.Collections.Generic;
@@ -308,6 +310,38 @@ namespace Application.ExternalServices
             return "Error: " + error.Message;
         }
     }
+
+        /// <summary>
+        /// The report rows of one enrolment: the users enrolled in the Moodle course whose username is
+        /// the enrolled person's DPI. Column a holds course, enrolment, report row, username, full
+        /// name and Moodle user id, separated by "&lt;/br&gt;"; b to f hold username, first name,
+        /// last name, email and idnumber. Unlike the other calls, a failure throws.
+        /// </summary>
+        public async Task<List<br<string, string, string, string, string, string>>> GetData(int courseId, int enrollmentId, int reportEnrollmentId)
+        {
+            var dpi = await _context.CATInscripciones.Where(x => x.Id == enrollmentId)
+                .Join(_context.SGPersona, i => i.AppUserId, p => p.AppUserId, (i, p) => p.DPI)
+                .SingleAsync();
+
+            var request_url = AppSettings.Current.SiteUrl + "/webservice/rest/server.php" + $"?wstoken={AppSettings.Current.TokenMoodle}&wsfunction=core_enrol_get_enrolled_users&courseid={courseId}&moodlewsrestformat=json";
+            var content = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>());
+            var response = await _httpClient.PostAsync(request_url, content);
+            response.EnsureSuccessStatusCode();
+
+            // A Moodle exception comes back as an object instead of a list, and throws here.
+            var users = JArray.Parse(await response.Content.ReadAsStringAsync());
+            return users.Where(u => (string)u["username"] == dpi)
+                .Select(u => new br<string, string, string, string, string, string>
+                {
+                    a = string.Join("</br>", $"Curso: {courseId}", $"Inscripcion: {enrollmentId}", $"Reporte: {reportEnrollmentId}",
+                        $"Usuario: {u["username"]}", $"Nombre: {u["fullname"]}", $"IdUsuario:{u["id"]}"),
+                    b = (string)u["username"],
+                    c = (string)u["firstname"],
+                    d = (string)u["lastname"],
+                    e = (string)u["email"],
+                    f = (string)u["idnumber"]
+                }).ToList();
+        }
 
         /// <summary>
         /// Sends the same enrolment fields as enrolling, to the unenrol function.

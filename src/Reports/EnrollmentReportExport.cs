@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Application.Core;
 using Application.DTOs;
 using Domain;
-using Domain.Function;
 using Domain.Procedure;
 using MediatR;
 using Persistence;

@@ -4,9 +4,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Application.Core;
 using Application.DTOs;
-using Domain.Function;
 using Domain.Procedure;
 using MediatR;
+using Microsoft.EntityFrameworkCore;
 using Persistence;
 
 namespace Application.Reports
@@ -102,7 +102,7 @@ namespace Application.Reports
                 // The interpolated Year becomes a SQL parameter, not literal text.
                 var pagedList = await _context.Database.SqlQuery<ResponseEnrollmentReport>
                     ($"select * from fnEnrollmentReport({request.Year})")
-                    .PaginatedListAsync(request.Page, request.Size);
+                    .ToPagedListAsync(request.Page, request.Size);
             
                 // Page and Size are passed again so the DTO reports the same window that was
                 // queried.

@@ -8,7 +8,7 @@ using Application.Core;
 using Application.DTOs;
 using Application.ExternalServices;
 using Application.ExternalServices.DTOs;
-using Domain.Function;
+using Application.Settings;
 using Domain.Procedure;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
@@ -73,11 +73,11 @@ namespace Application.Reports
                         // The user Id is read from the sixth "</br>" segment after a fixed
                         // 10-character prefix; a different layout throws.
                         int Id = Convert.ToInt32((item2.a.ToString().Split("</br>")[5]).Substring(10));
-                        string url = "https://grades.example/cursos/local/api/operations.php";
+                        string url = AppSettings.Current.GradesUrl;
                         // DNI is zero-padded to 13 digits; the year comes from the third "/" part
                         // of the date text, which depends on the current culture; the prefix drops
                         // the last 8 characters of CodigoIns.
-                        string postData = $"function=Calificaciones&token=YOUR_API_TOKEN&DNI={Id.ToString("0000000000000")}&NomCompleto=&CursoID={item.Code}&AnioInicioCurso={item.fechaini.ToString().Split(" ")[0].Split("/")[2]}&PrefCurso={item.CodigoIns.Substring(0, item.CodigoIns.Length - 8)}&EvalID=0";
+                        string postData = $"function=Calificaciones&token={AppSettings.Current.GradesToken}&DNI={Id.ToString("0000000000000")}&NomCompleto=&CursoID={item.Code}&AnioInicioCurso={item.fechaini.ToString().Split(" ")[0].Split("/")[2]}&PrefCurso={item.CodigoIns.Substring(0, item.CodigoIns.Length - 8)}&EvalID=0";
                         string data2 = await CallMiAutoevaluacion(url, postData);
                         CalificationResponse dataResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<CalificationResponse>(data2.ToString());
                         // A response is accepted only when its second "-" field equals the
@@ -107,6 +107,16 @@ namespace Application.Reports
                 }
 
                 return Result<List<GradesReportRes>>.Success(calificationReports);
+            }
+
+            private static readonly HttpClient _httpClient = new HttpClient();
+
+            /// <summary>Posts the form text to the grading service and returns the body of its answer.</summary>
+            private async Task<string> CallMiAutoevaluacion(string url, string postData)
+            {
+                var content = new StringContent(postData, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+                var response = await _httpClient.PostAsync(url, content);
+                return await response.Content.ReadAsStringAsync();
             }
         }
     }

@@ -84,6 +84,7 @@ namespace Application.Reports
                     // The Includes are not needed for the Select projection, which EF Core
                     // translates to joins on its own; the filter and projection are what shape the
                     // query.
+                    var mes = DateTime.Now.ToString("MMMM");
                     var query = _context.Boletas
                         .Include(x => x.SGPersona)
                         .ThenInclude(x => x.CATAnio)
@@ -93,7 +94,7 @@ namespace Application.Reports
                         .ThenInclude(x => x.CATCurso)
                         .AsQueryable()
                         .Where(x => x.SGPersona.CATAnio.Anio == DateTime.Now.Year)
-                        .Where(x => x.SGPersona.CATMes.Mes == DateTime.Now.ToString("MMMM"))
+                        .Where(x => x.SGPersona.CATMes.Mes == mes)
                         .Where(x => x.Status == true)
                         .AsQueryable()
                         .Select(s => new MovementReportResponse
@@ -153,6 +154,7 @@ namespace Application.Reports
                 try
                 {
                   // Runs immediately with ToListAsync; a large month loads entirely into memory.
+                  var mes = DateTime.Now.ToString("MMMM");
                   var persons = await _context.Boletas
                       .Include(x => x.SGPersona)
                       .ThenInclude(x => x.CATAnio)
@@ -162,7 +164,7 @@ namespace Application.Reports
                       .ThenInclude(x => x.CATCurso)
                       .AsQueryable()
                       .Where(x => x.SGPersona.CATAnio.Anio == DateTime.Now.Year)
-                      .Where(x => x.SGPersona.CATMes.Mes == DateTime.Now.ToString("MMMM"))
+                      .Where(x => x.SGPersona.CATMes.Mes == mes)
                       .Where(x => x.Status == true)
                       .AsQueryable()
                       .Select(s => new MovementReportResponse

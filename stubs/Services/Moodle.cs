@@ -55,6 +55,7 @@ namespace StandIns
                 ["core_enrol_unenrol_user_enrolment"] = a => Enrol(a, false),
                 ["core_course_create_courses"] = CreateCourses,
                 ["gradereport_overview_get_course_grades"] = CourseGrades,
+                ["core_enrol_get_enrolled_users"] = EnrolledUsers,
             };
         }
 
@@ -170,6 +171,17 @@ namespace StandIns
                 }
             }
             return null;
+        }
+
+        /// <summary>The users enrolled in the course, each with its role there.</summary>
+        private object EnrolledUsers(Dictionary<string, string> args)
+        {
+            var courseid = int.Parse(Required(args, "courseid"));
+            return _enrolments.Where(e => e.courseid == courseid).Join(_users, e => e.userid, u => u.id, (e, u) => new
+            {
+                u.id, u.username, u.firstname, u.lastname, fullname = u.firstname + " " + u.lastname,
+                u.email, u.idnumber, roles = new[] { new { roleid = e.roleid } }
+            }).ToList();
         }
 
         private object CreateCourses(Dictionary<string, string> args)

@@ -13,6 +13,7 @@ namespace StandIns
             Smtp.Map(app);
             MoodleStandIn.Map(app);
             Signbox.Map(app);
+            GradingStandIn.Map(app);
             return app;
         }
     }
