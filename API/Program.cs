@@ -68,7 +68,6 @@ AppSettings.Current = config.GetSection("AppSettings").Get<AppSettings>();
 
 services.AddIdentityCore<AppUser>(opt =>
     {
-        opt.Password.RequireNonAlphanumeric = false;
         // The agreement import (CAT_Convenios/ImportData) creates its users with a default password
         // of capitals and underscores.
         opt.Password.RequireDigit = false;
