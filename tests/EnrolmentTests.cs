@@ -156,7 +156,7 @@ namespace Tests
             var passed = await Course();
             var failed = await Course();
             var (client, _, dpi) = await Student();
-            await MoodleUser(dpi, (passed.courseId, 100m), (failed.courseId, 9m));
+            await MoodleUser(dpi, (passed.edition.Id, 100m), (failed.edition.Id, 9m));
 
             var approved = (await Get(client, "api/CATCurso/ListApprovedCourses")).EnumerateArray().Select(x => x.GetProperty("edicion").GetInt32()).ToList();
             Assert.Contains(passed.edition.Id, approved);

@@ -86,9 +86,8 @@ namespace Application.CATCurso
                 {
                     if(dinJson.grades[i].grade > 70){
                         int courseId = dinJson.grades[i].courseid;
-                        // Moodle's course id is compared with the local CATCursosId. When a course
-                        // has several editions, only the first one the query returns is reported.
-                        CATEdiciones _cursos = await _context.CATEdiciones.Where(x => x.CATCursosId == courseId).Include(x => x.CATCursos).FirstOrDefaultAsync();
+                        // Moodle's course is the edition, so its id is the edition's id.
+                        CATEdiciones _cursos = await _context.CATEdiciones.Where(x => x.Id == courseId).Include(x => x.CATCursos).FirstOrDefaultAsync();
                         if(_cursos != null){
                             if(_cursos.CATCursos != null){
                                  // Id is the position in Moodle's grade list, not a database key,
