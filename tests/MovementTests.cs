@@ -108,14 +108,15 @@ namespace Tests
             await Account(client, cliente, "43-01-2032", 43, 1);
             await Movement(client, cliente, "43-01-2032", 402, "D1", "2032-03-15T00:00:00", 500);
             await Movement(client, cliente, "43-01-2032", 403, "D2", "2032-03-20T00:00:00", 200);
+            await Movement(client, cliente, "43-01-2032", 403, "D3", "2032-04-20T00:00:00", 100);
 
-            var summary = (await Post(client, "api/CCTMovimientos/ListByDateRange", new { _Form = new { fechaInicial = "01/03/2032", fechaFinal = "31/03/2032", tipoCuenta = "Posgrado Demo" } })).EnumerateArray().Single();
+            var summary = (await Post(client, "api/CCTMovimientos/ListByDateRange", new { _Form = new { fechaInicial = "01/03/2032", fechaFinal = "30/04/2032", tipoCuenta = "Posgrado Demo" } })).EnumerateArray().Single();
             Assert.Equal("01/03/2032", summary.GetProperty("fechaInicial").GetString());
-            var cuentas = summary.GetProperty("cuentas").EnumerateArray().ToList();
-            Assert.NotEmpty(cuentas);
-            Assert.All(cuentas, x => Assert.Equal("Posgrado Demo", x.GetProperty("tipo").GetString()));
-            var tipos = cuentas.SelectMany(x => x.GetProperty("transacciones").EnumerateArray()).Select(x => x.GetProperty("tipo").GetString()).Distinct().OrderBy(x => x);
-            Assert.Equal(new[] { "Pago Posgrado Demo", "Posgrado Demo" }, tipos);
+            var cuenta = summary.GetProperty("cuentas").EnumerateArray().Single();
+            Assert.Equal(("Posgrado Demo", 200m), (cuenta.GetProperty("tipo").GetString(), cuenta.GetProperty("totalCargos").GetDecimal()));
+            var tipos = cuenta.GetProperty("transacciones").EnumerateArray().OrderBy(x => x.GetProperty("tipo").GetString())
+                .Select(x => (x.GetProperty("tipo").GetString(), x.GetProperty("total").GetDecimal(), x.GetProperty("movimientos").GetArrayLength()));
+            Assert.Equal(new[] { ("Pago Posgrado Demo", -300m, 2), ("Posgrado Demo", 500m, 1) }, tipos);
 
             var empty = await client.PostAsJsonAsync("api/CCTMovimientos/ListByDateRange", new { _Form = new { fechaInicial = "01/01/2033", fechaFinal = "31/01/2033" } });
             Assert.Equal("No se encontraron movimientos relacionados con el filtro.", await empty.Content.ReadAsStringAsync());
