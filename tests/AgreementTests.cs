@@ -194,7 +194,7 @@ namespace Tests
             Assert.DoesNotContain(first.Id, financial);
 
             var agreement = await Get(admin, $"api/CAT_Convenios/GetConvenio?Id={first.Id}");
-            Assert.Equal(first.CodigoInstitucional, agreement.GetProperty("convenio").GetProperty("codigoInstitucional").GetString());
+            Assert.Equal((first.CodigoInstitucional, 1), (agreement.GetProperty("convenio").GetProperty("codigoInstitucional").GetString(), agreement.GetProperty("convenio").GetProperty("tipoConvenio").GetInt32()));
             Assert.False(string.IsNullOrEmpty(agreement.GetProperty("convenio").GetProperty("curso").GetString()));
             Assert.Equal("COT-7", agreement.GetProperty("cotizacion").GetProperty("correlativo").GetString());
             Assert.Equal("Carta", agreement.GetProperty("files").EnumerateArray().Single().GetProperty("descriptionFile").GetString());
@@ -290,13 +290,16 @@ namespace Tests
         {
             var (admin, edition) = await Edition();
             var (entity, dependency) = Entity();
-            var agreement = await Agreement(admin, entity, dependency, edition.Id, 600, 10, participantes: 2);
+            var agreement = await Agreement(admin, entity, dependency, edition.Id, 600, 10, participantes: 3);
             Factory.Db(db => { db.CCTPlanCuotas.Add(new CCTPlanCuotas { CATEdicionesId = edition.Id, Monto = 300, CodigoTipoTransaccion = 1 }); return db.SaveChanges(); });
             var tag = Guid.NewGuid().ToString("N")[..8];
             var (dpi1, dpi2) = (Dpi(), Dpi());
 
-            var result = await Json(await Import(admin, Header, Participant("a" + tag, dpi1, edition.CodigoCuenta, agreement.CodigoInstitucional), Participant("b" + tag, dpi2, edition.CodigoCuenta, agreement.CodigoInstitucional)));
-            Assert.Equal("Se guardaron 2 inscripciones", result.EnumerateArray().Last().GetProperty("information").GetString());
+            var result = await Json(await Import(admin, Header, Participant("a" + tag, dpi1, edition.CodigoCuenta, agreement.CodigoInstitucional), Participant("b" + tag, dpi2, edition.CodigoCuenta, agreement.CodigoInstitucional),
+                Participant("c" + tag, "123", edition.CodigoCuenta, agreement.CodigoInstitucional)));
+            var information = result.EnumerateArray().Select(x => x.GetProperty("information").GetString()).ToList();
+            Assert.Contains("Error: Usuario no encontrado en la fila 4", information);
+            Assert.Equal("Se guardaron 2 inscripciones", information.Last());
 
             var users = Factory.Db(db => db.Users.Where(x => x.UserName.EndsWith(tag)).Select(x => x.Id).ToList());
             Assert.Equal(2, users.Count);

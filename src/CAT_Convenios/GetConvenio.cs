@@ -93,6 +93,7 @@ namespace Application.CAT_Convenios
                         FechaFinal = response.FechaFinal,
                         EstadoConvenio = response.EstadoConvenio,
                         PagoExoneracion = response.PagoExoneracion,
+                        TipoConvenio = response.TipoConvenio,
                         SolicitudId = response.CATSolicitudConvenios?.Id ?? 0,
                         Curso = curso?.Nombre ?? ""
                     };

@@ -270,6 +270,10 @@ namespace Application.CAT_Convenios
                         {
                             response.Add(new ResponseDto { Information = "No se encontraron cuotas asociadas a la edición " + codigoCuenta });
                         }
+                        else if (userQuery == null)
+                        {
+                            response.Add(new ResponseDto { Information = $"Error: Usuario no encontrado en la fila {currentRow}" });
+                        }
                         else if (userIns != null)
                         {
                             response.Add(new ResponseDto { Information = $"La persona en la fila {currentRow} ya se encuentra inscrita en esta edición" });
