@@ -119,7 +119,8 @@ namespace Tests
             Assert.Equal((1000m, 600m), (balances[s.Accounts[0]], balances[s.Accounts[1]]));
             var movement = Factory.Db(db => db.CCTMovimiento.Single(x => x.IdCliente == s.Student));
             Assert.Equal((s.Accounts[1], 200m, $"{s.Code}-EX{id}", s.StaffId), (movement.Cuenta, movement.Valor, movement.NumeroTransaccion, movement.UsuarioRegistro));
-            Assert.Equal(1, Factory.Db(db => db.CCTExoneraciones.Find(id).Estado));
+            var applied = Factory.Db(db => db.CCTExoneraciones.Find(id));
+            Assert.Equal((1, s.StaffId, true), (applied.Estado, applied.aprobado_por, applied.fecha_de_aprobacion != null));
         }
 
         [Fact]

@@ -43,9 +43,6 @@ namespace Application.CCTExoneracion
                 }
                 Operaciones.SetOperaciones operacion = new Operaciones.SetOperaciones(_context,_userAccessor);
 
-                request.CCTExoneraciones.aprobado_por = user.Id;
-                request.CCTExoneraciones.fecha_de_aprobacion = DateTime.Now;
-
                 CCTExoneraciones CCTExoneraciones = await _context.CCTExoneraciones.Include(x => x.CATEdiciones.CATCursos).FirstOrDefaultAsync(x => x.Idcontrol == request.CCTExoneraciones.Idcontrol);
 
                 CCTExoneraciones exoneracionEncontrada = await _context.CCTExoneraciones
@@ -62,6 +59,8 @@ namespace Application.CCTExoneracion
                 }
 
                 CCTExoneraciones.Estado = request.CCTExoneraciones.Estado;
+                CCTExoneraciones.aprobado_por = user.Id;
+                CCTExoneraciones.fecha_de_aprobacion = DateTime.Now;
 
                 //Afecta la cuenta
                 var cuenta = await _context.CCTCuenta.Where(w => w.IdCliente == CCTExoneraciones.UserAlumnoId && w.Cuenta == CCTExoneraciones.CATEdiciones.CodigoCuenta).SingleOrDefaultAsync();
