@@ -91,6 +91,10 @@ namespace Tests
             var response = await client.PostAsJsonAsync("api/SGPersonas/Create", new { sgPersona = new { dpi, nombres = "eva", apellidos = "ruiz", catDelegacionId = Delegacion("Central") } });
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
             Assert.Equal("Ya existe un registro para el numero de DPI que esta guardando", await response.Content.ReadAsStringAsync());
+
+            var (_, _, email) = await WithPerson(NewDpi());
+            var edit = await (await Login(email, "Pa$$w0rd1")).PostAsJsonAsync("api/SGPersonas/Edit", new { sgPersona = new { dpi, nombres = "eva", apellidos = "ruiz", catDelegacionId = 1 } });
+            Assert.Equal("Ya existe un registro para el numero de DPI que esta guardando", await edit.Content.ReadAsStringAsync());
         }
 
         [Fact]

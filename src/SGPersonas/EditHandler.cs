@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Application.Core;
 using MediatR;
+using Microsoft.EntityFrameworkCore;
 
 namespace Application.SGPersonas
 {
@@ -21,6 +22,9 @@ namespace Application.SGPersonas
                 }
                 request.SGPersona.AppUserId = user.Id;
                 request.SGPersona.DPI = request.SGPersona.DPI.Replace("-","");
+                if(await _context.SGPersona.AnyAsync(x=>x.DPI==request.SGPersona.DPI && x.AppUserId!=user.Id)){
+                    return Result<Unit>.Failure("Ya existe un registro para el numero de DPI que esta guardando");
+                }
                 request.SGPersona.Nombres = request.SGPersona.Nombres.ToUpper();
                 request.SGPersona.Apellidos = request.SGPersona.Apellidos.ToUpper();
                 _mapper.Map(request.SGPersona,persona);
