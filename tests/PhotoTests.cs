@@ -89,6 +89,7 @@ namespace Tests
             var perm = (await Get(admin, "api/RPTPermissions/ListNewPerms")).EnumerateArray().Single(x => x.GetProperty("permiso").GetString() == "Notificaciones").GetProperty("id").GetInt32();
             await Post(admin, "api/RPTPermissions/Create", new { rolId = role, permisos = new[] { perm } });
             Assert.Equal(2, (await Get(client, "api/Notifications/Count")).GetProperty("total").GetInt32());
+            Assert.Equal(new[] { "Notificaciones" }, (await Get(client, "api/account")).GetProperty("permissions").EnumerateArray().Select(x => x.GetString()));
         }
     }
 }

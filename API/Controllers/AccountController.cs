@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
+using Persistence;
 
 namespace API.Controllers
 {
@@ -21,9 +22,11 @@ namespace API.Controllers
         private readonly UserManager<AppUser> _userManager;
         private readonly SignInManager<AppUser> _signInManager;
         private readonly TokenService _tokenService;
+        private readonly DataContext _context;
 
-        public AccountController(UserManager<AppUser> userManager, SignInManager<AppUser> signInManager, TokenService tokenService)
+        public AccountController(UserManager<AppUser> userManager, SignInManager<AppUser> signInManager, TokenService tokenService, DataContext context)
         {
+            _context = context;
             _userManager = userManager;
             _signInManager = signInManager;
             _tokenService = tokenService;
@@ -91,7 +94,10 @@ namespace API.Controllers
                 Image = user.Fotos?.FirstOrDefault(x => x.IsMain)?.Url,
                 Token = _tokenService.CreateToken(user),
                 UserName = user.UserName,
-                Email = user.Email
+                Email = user.Email,
+                Permissions = _context.UserRoles.Where(x => x.UserId == user.Id)
+                    .Join(_context.RPTPermissions.Where(x => x.IsActive), x => x.RoleId, x => x.RoleId, (r, p) => p.Permission)
+                    .Distinct().ToList()
             };
         }
     }
