@@ -277,7 +277,7 @@ namespace Application.CCTMovimientos
                 List<Movimientos> tmpMov = new List<Movimientos>();
                 List<DatosCuenta> TransaccionCuenta = new List<DatosCuenta>();
                 ToolBoxHelper Tool = new ToolBoxHelper();
-                foreach (var AccountCuenta in descCuentas.GroupBy(x => (x.CodigoCuenta.Substring(0,2), x.TipoTransaccion)).Select(x => x.First())) {
+                foreach (var AccountCuenta in descCuentas.DistinctBy(x => (x.CodigoCuenta.Substring(0,2), x.TipoTransaccion))) {
                     foreach (var item in descMovimientos) {
                         if ( item.Cuenta.Substring(0,2) == AccountCuenta.CodigoCuenta.Substring(0,2) && AccountCuenta.TipoTransaccion == item.CodigoTipoTransaccion)
                         {
@@ -295,7 +295,7 @@ namespace Application.CCTMovimientos
                     }
                 }
 
-                foreach( var v1 in tmpMov.GroupBy(x => x.Descripcion).Select(x => x.First())) {
+                foreach( var v1 in tmpMov.DistinctBy(x => x.Descripcion)) {
                     List<decimal> totalValue = new List<decimal>();
                     List<string> Descripcion = new List<string>();
                     decimal tmpTotal1 = 0;
@@ -325,7 +325,7 @@ namespace Application.CCTMovimientos
                 List<Res> test4 = new List<Res>();
 
 
-                foreach (var a in descCuentas.GroupBy(x => x.Descripcion).Select(x => x.First()))
+                foreach (var a in descCuentas.DistinctBy(x => x.Descripcion))
                 {
                     Movimientos c = aux.Clone();
                     foreach (var b in TransaccionCuenta)
