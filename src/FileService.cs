@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Application.DTOs;
 using Domain;
@@ -29,13 +30,16 @@ namespace Application
 
             foreach (var file in files){
                 Guid fileId = Guid.NewGuid();
-                string path = $"{_filePathName}/{fileId}{System.IO.Path.GetExtension(file.File.FileName)}";
+                string extension = System.IO.Path.GetExtension(file.File.FileName);
+                // A page, an SVG image or a script under the web root would be served to run in the browser: it is kept as a download.
+                if (new[] { ".htm", ".html", ".shtml", ".xht", ".xhtml", ".svg", ".svgz", ".xml", ".xsl", ".xslt", ".js", ".mjs" }.Contains(extension.ToLowerInvariant())) extension = ".bin";
+                string path = $"{_filePathName}/{fileId}{extension}";
 
                 using var fileStream = new System.IO.FileStream(path, System.IO.FileMode.Create);
                 await file.File.CopyToAsync(fileStream);
 
                 FileStorageBlob fileTemp = new FileStorageBlob(){
-                    FileName = $"{fileId}{System.IO.Path.GetExtension(file.File.FileName)}",
+                    FileName = $"{fileId}{extension}",
                     FileLength = file.File.Length,
                     ContentType = file.File.ContentType,
                     DescriptionFile = file.Description,

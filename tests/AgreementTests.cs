@@ -130,14 +130,18 @@ namespace Tests
                 { new StringContent(record.ToString()), "StorageContent.Id" }, { new StringContent("CATConvenios"), "StorageContent.ContentType" },
                 { new ByteArrayContent(new byte[] { 1, 2, 3 }), "StorageContent.Files[0].File", "carta.pdf" }, { new StringContent("Carta"), "StorageContent.Files[0].Description" },
                 { new ByteArrayContent(new byte[] { 4, 5 }), "StorageContent.Files[1].File", "anexo.txt" }, { new StringContent("Anexo"), "StorageContent.Files[1].Description" },
+                { new ByteArrayContent(new byte[] { 60, 112, 62 }), "StorageContent.Files[2].File", "aviso.html" }, { new StringContent("Aviso"), "StorageContent.Files[2].Description" },
             };
             await Json(await client.PostAsync("api/SaveStorage", form));
 
             var files = (await Get(client, $"api/GetList?Id={record}&ContentType=CATConvenios")).EnumerateArray().OrderBy(x => x.GetProperty("id").GetInt32()).ToList();
-            Assert.Equal(new[] { ("Carta", 3L), ("Anexo", 2L) }, files.Select(x => (x.GetProperty("descriptionFile").GetString(), x.GetProperty("fileLength").GetInt64())));
+            Assert.Equal(new[] { ("Carta", 3L), ("Anexo", 2L), ("Aviso", 3L) }, files.Select(x => (x.GetProperty("descriptionFile").GetString(), x.GetProperty("fileLength").GetInt64())));
             Assert.EndsWith(".pdf", files[0].GetProperty("fileName").GetString());
             var stored = await client.GetByteArrayAsync("staticfiles/files/CATConvenios/" + files[0].GetProperty("fileName").GetString());
             Assert.Equal(new byte[] { 1, 2, 3 }, stored);
+            // A page is served as a download, not as a page.
+            var page = await client.GetAsync("staticfiles/files/CATConvenios/" + files[2].GetProperty("fileName").GetString());
+            Assert.Equal("application/octet-stream", page.Content.Headers.ContentType.MediaType);
             Assert.Empty((await Get(client, $"api/GetList?Id={record}&ContentType=CATSolicitudConvenio")).EnumerateArray());
         }
 

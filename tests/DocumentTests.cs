@@ -7,6 +7,8 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
 using Domain;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.EntityFrameworkCore;
 
 namespace Tests
@@ -74,6 +76,16 @@ namespace Tests
             var (_, _, cuenta) = Edition(Factory, "Gestión Pública");
             var recibo = Receipt(Factory, id, cuenta, 150);
             var pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 recibo " + recibo);
+
+            // A signing service that answers an error leaves the receipt unmarked, to be sent again.
+            using (var refusing = Factory.WithWebHostBuilder(b => b.UseSetting("Signbox:URLAPI", Factory.StandInsUrl + "/signbox/ausente")
+                .ConfigureTestServices(s => s.Remove(s.Single(d => d.ImplementationType == typeof(Application.TimedHostedService))))))
+            {
+                var other = refusing.CreateClient();
+                other.DefaultRequestHeaders.Authorization = client.DefaultRequestHeaders.Authorization;
+                Assert.Equal(HttpStatusCode.BadRequest, (await Catch(other, recibo, dpi, cuenta, pdf)).StatusCode);
+                Assert.Null(Url(recibo));
+            }
 
             var answer = await Json(await Catch(client, recibo, dpi, cuenta, pdf));
 

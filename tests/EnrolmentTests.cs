@@ -185,6 +185,7 @@ namespace Tests
             Assert.Equal(new[] { first.edition.CodigoCuenta, second.edition.CodigoCuenta }.OrderBy(x => x), docs.Select(x => x.GetProperty("codigoEdicion").GetString()).OrderBy(x => x));
             var diplomas = await Get(client, $"api/CAT/CATDocumentos/DegreesByUser?CUI={student}");
             Assert.Equal(new[] { "diplomas/a.pdf", "diplomas/b.pdf" }, diplomas.EnumerateArray().Select(x => x.GetProperty("url").GetString()).OrderBy(x => x));
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("api/CAT/CATDocumentos/DegreesByUser?CUI=nadie")).StatusCode);
         }
     }
 }

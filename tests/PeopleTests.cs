@@ -98,15 +98,21 @@ namespace Tests
         }
 
         [Fact]
-        public async Task A_forgotten_user_is_found_by_CUI_without_signing_in()
+        public async Task A_forgotten_user_is_mailed_to_the_user_by_CUI_without_signing_in()
         {
             var dpi = NewDpi();
             var (_, id, email) = await WithPerson(dpi, "55551234");
-            var found = await Post(Factory.CreateClient(), "api/ForgotUser", new { cui = dpi.Replace("-", "") });
-            var contact = JsonDocument.Parse(found.GetProperty("message").GetString()).RootElement;
-            Assert.Equal(id, contact.GetProperty("Code").GetString());
-            Assert.Equal(email, contact.GetProperty("Email").GetString());
-            Assert.Equal("55551234", contact.GetProperty("Phone").GetString());
+            var anonymous = Factory.CreateClient();
+            var found = await Post(anonymous, "api/ForgotUser", new { cui = dpi.Replace("-", "") });
+            Assert.DoesNotContain(email, found.GetRawText());
+            Assert.DoesNotContain(id, found.GetRawText());
+            Assert.DoesNotContain("55551234", found.GetRawText());
+
+            var html = (await Factory.Mails()).Single(m => m.GetProperty("to")[0].GetString() == email).GetProperty("html").GetString();
+            Assert.Contains(dpi.Replace("-", ""), html);
+            var token = System.Text.RegularExpressions.Regex.Match(html, "código: ([^<]+)<").Groups[1].Value;
+            await Post(anonymous, "api/AccountsManager/ResetPassword", new { email, token, password = "Nueva#2024" });
+            await Login(email, "Nueva#2024");
         }
 
         [Fact]

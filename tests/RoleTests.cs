@@ -2,6 +2,8 @@ using System.Linq;
 using System.Net;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Tests
 {
@@ -20,6 +22,15 @@ namespace Tests
             var coordinador = await CreateRole(client, "Coordinador");
             var auditor = await CreateRole(client, "Auditor");
             await Post(client, "api/Roles/Edit", new { idRole = auditor, nameRole = "Auditor interno" });
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("api/Roles/Edit", new { idRole = "nadie", nameRole = "Nadie" })).StatusCode);
+            using (var scope = Factory.Services.CreateScope())
+            {
+                // Identity finds roles by their normalized name.
+                var roles = scope.ServiceProvider.GetRequiredService<RoleManager<IdentityRole>>();
+                Assert.Equal(coordinador, (await roles.FindByNameAsync("Coordinador")).Id);
+                Assert.Equal(auditor, (await roles.FindByNameAsync("Auditor interno")).Id);
+                Assert.Null(await roles.FindByNameAsync("Auditor"));
+            }
 
             var names = (await Get(client, "api/Roles/List")).EnumerateArray().Select(x => x.GetProperty("name").GetString()).ToList();
             Assert.Contains("Coordinador", names);

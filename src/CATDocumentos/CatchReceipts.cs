@@ -73,9 +73,9 @@ namespace Application.CATDocumentos
                 request.File.CopyTo(fileStream);
                 var path = directory2+"/"+fileName;
                 var newpath = directory2+"/"+String.Format("{0}.pdf",request.IdRecibo);
-                System.IO.File.Move(path,newpath);
+                System.IO.File.Move(path,newpath,true);
                 var file_in_nombre = String.Format("{0}",Guid.NewGuid());
-                var content = new MultipartFormDataContent();
+                using var content = new MultipartFormDataContent();
                 content.Add(new StringContent(string.Format("{0}result/{1}/{2}/{3}", _signbox.Value.URLReceive, request.CUI, request.Edition, request.IdRecibo)), "url_out");
                 content.Add(new StringContent(string.Format("{0}servicelogs/{1:yyyyMMdd}_{2}", _signbox.Value.URLReceive, DateTime.Now, request.CUI)), "urlback");
                 content.Add(new StringContent(_signbox.Value.Env ?? ""), "env");
@@ -91,7 +91,10 @@ namespace Application.CATDocumentos
                 content.Add(new StringContent("[{\"font\" : [\"Universal\",12],\"align\":\"right\",\"format\": [\"Firmado Digitalmente por $(CN)s\",\"Fecha: $(date)s\"]}]"), "paragraph_format");
                 var data = content;
                 data.Add(new StreamContent(request.File.OpenReadStream()), "file_in", file_in_nombre);
-                await _client.PostAsync(_signbox.Value.URLAPI, data);
+                using var response = await _client.PostAsync(_signbox.Value.URLAPI, data);
+                if(!response.IsSuccessStatusCode){
+                	return Response<Unit>.Fail(Unit.Value,"El servicio de firma rechazo el recibo");
+				}
 				recibo.UrlRecibo = String.Format("{0}/{1}/{2}.pdf", request.CUI, request.Edition, request.IdRecibo);
                 await _context.SaveChangesAsync();
 				return Response<Unit>.Ok(Unit.Value,"Archivo generado correctamente");

@@ -46,8 +46,6 @@ namespace Application.Reports
 
             public async Task<Result<List<GradesReportRes>>> Handle(GradesReport.Command request, CancellationToken cancellationToken)
             {
-                // data is not cleared for each row, so when GetData throws, the previous row's
-                // entries are processed again for this row.
                 List<br<string, string, string, string, string, string>> data = new List<br<string, string, string, string, string, string>>();
                 List<GradesReportRes> calificationReports = new List<GradesReportRes>();
 
@@ -64,8 +62,7 @@ namespace Application.Reports
                     }
                     catch (Exception)
                     {
-
-
+                        data = new List<br<string, string, string, string, string, string>>();
                     }
 
                     foreach (var item2 in data)

@@ -45,7 +45,7 @@ namespace Application.Roles
                 // requests with the same name can both pass the check.
                 if (!(_context.Roles.Any(r => r.Name == request.RolName)))
                 {
-                     await store.CreateAsync(new IdentityRole(request.RolName));
+                     await store.CreateAsync(new IdentityRole(request.RolName) { NormalizedName = request.RolName.ToUpperInvariant() });
                 }
                 else 
                 {

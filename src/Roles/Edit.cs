@@ -29,10 +29,10 @@ namespace Application.Roles
             public async Task<Result<Unit>> Handle(Command request, CancellationToken cancellationToken)
             {
 
-                // FindAsync returns null for an unknown Id, and the assignment on the next line
-                // then throws.
                 IdentityRole role = await _context.Roles.FindAsync(request.IdRole);
+                if (role == null) return Result<Unit>.Failure("Rol no encontrado");
                 role.Name = request.NameRole;
+                role.NormalizedName = request.NameRole.ToUpperInvariant();
 
                 await _context.SaveChangesAsync();
 

@@ -41,6 +41,9 @@ namespace Application.SGPersonas
                 var delegacion = await _context.Delegaciones
                                 .Where(w => w.Id == request.SGPersona.CATDelegacionId)
                                 .FirstOrDefaultAsync();
+                if(delegacion==null){
+                    return Result<Unit>.Failure("Delegacion no encontrada");
+                }
                 request.SGPersona.CATDelegacionId = delegacion.Id;
                 request.SGPersona.DPI = request.SGPersona.DPI.Replace("-","");
                 if(personas!=null){

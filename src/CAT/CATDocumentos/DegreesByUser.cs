@@ -34,6 +34,7 @@ namespace Application.CAT.CATDocumentos
             public async Task<Result<List<Degree>>> Handle(Query request, CancellationToken cancellationToken)
             {
                 var current = await _context.SGPersona.Where(w => w.AppUserId == request.CUI).FirstOrDefaultAsync(cancellationToken);
+                if (current == null) return Result<List<Degree>>.Failure("Persona no encontrada");
                 return Result<List<Degree>>.Success(await _context.Diplomas.Where(w => w.Dpi == current.DPI).ToListAsync(cancellationToken));
             }
         }
