@@ -30,25 +30,40 @@ namespace Tests
             var cuenta = "44-" + cliente;
             Person(cliente, "8172635430803", "8172635-K", "Marta", "Cux");
             await Account(client, cliente, cuenta, 41, 500);
+            // A second account of hers whose code the bank mapping does not know.
+            await Account(client, cliente, "46-" + cliente, 41, 500);
             Factory.Db(db => { db.CATTRansxCurso.Add(new CATTRansxCurso { CodigoBancario = cuenta.Replace("-", ""), CCTTiposDeTransaccionId = 10 }); return db.SaveChanges(); });
-            object[] Row(string fecha, string boleta, string nit, string dpi, decimal monto) => new object[] { "Pago curso", "Agencia 01", fecha, boleta, cuenta, nit, dpi, monto, "Marta Cux", 5001, monto, 0, 0, monto };
+            object[] Row(string fecha, string boleta, string nit, string dpi, decimal monto, string codigo = null) => new object[] { "Pago curso", "Agencia 01", fecha, boleta, codigo ?? cuenta, nit, dpi, monto, "Marta Cux", 5001, monto, 0, 0, monto };
+            var badAmount = Row("17/03/2031", "80" + cliente, "8172635-K", "8172635430803", 25);
+            badAmount[7] = "veinticinco";
+            var badReceipt = Row("19/03/2031", "82" + cliente, "8172635-K", "8172635430803", 10);
+            badReceipt[9] = "R-9";
             var sheet = Spreadsheet.Xlsx(BankHeader,
                 Row("15/03/2031", "77-" + cliente, "8172635-K", "8172635430803", 100),
                 Row("16/03/2031", "78" + cliente, "8172635-K", "8172635430803", 60),
-                Row("32/03/2031", "79" + cliente, "9182736-1", "9182736410803", 80));
+                Row("32/03/2031", "79" + cliente, "9182736-1", "9182736410803", 80),
+                badAmount, Row("18/03/2031", "81" + cliente, "8172635-K", "8172635430803", 30, "46-" + cliente), badReceipt);
 
             var messages = await Messages(await Upload(client, "api/Bank/Load", "pagos.xlsx", sheet));
             Assert.Equal("Se operaron 2 movimientos", messages.Last());
             Assert.Contains("Ocurrio un error con fecha 32/03/2031 en la fila el formato debe de ser dd/MM/yyyy 4", messages);
             Assert.Contains(messages, x => x.StartsWith("No se encontro informacion asociada a la persona"));
+            Assert.Contains("Ocurrio un error al operar el movimiento de la fila 7", messages);
             Assert.Equal(340, await Saldo(client, cliente, cuenta));
-            Assert.Equal(3, Factory.Db(db => db.RIBTInap.Count(x => x.CodigoCapacitacion == cuenta)));
+            Assert.Equal(500, await Saldo(client, cliente, "46-" + cliente));
+            Assert.Equal(5, Factory.Db(db => db.RIBTInap.Count(x => x.CodigoCapacitacion == cuenta)));
 
             // The same file again: the payments are already there, dashed receipt numbers included.
             messages = await Messages(await Upload(client, "api/Bank/Load", "pagos.xlsx", sheet));
             Assert.Equal("Se operaron 0 movimientos", messages.Last());
             Assert.Contains(messages, x => x.StartsWith("Ya se encuentra un movimiento cargado para la persona Marta Cux en la fila 2"));
             Assert.Equal(340, await Saldo(client, cliente, cuenta));
+
+            // A cash cell that is not a number fails the import, and its file is removed.
+            var cash = Row("20/03/2031", "83" + cliente, "8172635-K", "8172635430803", 5);
+            cash[10] = "cinco";
+            Assert.Equal(HttpStatusCode.BadRequest, (await Upload(client, "api/Bank/Load", "pagos.xlsx", Spreadsheet.Xlsx(BankHeader, cash))).StatusCode);
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(System.AppContext.BaseDirectory, "pagos.xlsx")));
         }
 
         [Theory]
@@ -85,6 +100,9 @@ namespace Tests
             var messages = await Messages(await Upload(client, "api/ImportData/CreateAccountAndMovement", "cuentas.xlsx", sheet));
             Assert.Equal(new[] { $"Usuario no encontrado nadie-{cuenta} en la fila 4", "Se cargaron 1 cuentas y se operacion 1 movimientos" }, messages);
             var id = user.GetProperty("id").GetString();
+            Assert.Equal(300, await Saldo(client, id, cuenta));
+            // The same file again applies no movement twice.
+            await Upload(client, "api/ImportData/CreateAccountAndMovement", "cuentas.xlsx", sheet);
             Assert.Equal(300, await Saldo(client, id, cuenta));
             var statement = await Get(client, $"api/CCTMovimientos/DetailCCTMovimiento?IdCliente={id}&Cuenta={cuenta}");
             Assert.Equal(new[] { "15/01/2031", "15/02/2031" }, statement.EnumerateArray().Select(x => x.GetProperty("fecha").GetString()));

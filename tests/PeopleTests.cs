@@ -197,17 +197,20 @@ namespace Tests
             object[] Row(string user, string dpi, string nit)
             {
                 var row = Enumerable.Repeat<object>("NULL", 42).ToArray();
-                (row[0], row[1], row[2], row[3], row[4], row[9], row[24], row[41]) = (user, dpi, "María", "López", "1990-05-04", nit, "55550000", user + "@example.org");
+                (row[0], row[1], row[2], row[3], row[4], row[9], row[22], row[24], row[37], row[41]) = (user, dpi, "María", "López", "1990-05-04", nit, "22334455", "55550000", "A", user + "@example.org");
                 return row;
             }
             var tag = Guid.NewGuid().ToString("N")[..8];
             // Valid CUIs (check digit, department 01, municipality 01) and NITs (check digit).
-            var file = Spreadsheet.Xlsx(header, Row("ml" + tag, "1234567890101", "12345679"), Row("jp" + tag, "2345678990101", "76543218"), Row("xx" + tag, "123", "12345679"));
+            var taken = Row("dup" + tag, "1234567890101", "12345679");
+            taken[41] = "ml" + tag + "@example.org";
+            var file = Spreadsheet.Xlsx(header, Row("ml" + tag, "1234567890101", "12345679"), Row("jp" + tag, "2345678990101", "76543218"), Row("xx" + tag, "123", "12345679"), taken);
 
             var client = await SignedIn();
             var form = new MultipartFormDataContent { { new ByteArrayContent(file), "File", "usuarios.xlsx" } };
             var answer = await Json(await client.PostAsync("api/ImportData/CreateUser", form));
             Assert.Contains("Ocurrio un error con el numero de 123 en la fila 4 fila ignorada", answer.GetProperty("message").GetString());
+            Assert.Contains($"Ocurrio un error al crear el usuario dup{tag} en la fila 5 fila ignorada", answer.GetProperty("message").GetString());
             Assert.EndsWith("registros guardados 2", answer.GetProperty("message").GetString());
 
             var migrated = await Login("jp" + tag + "@example.org", "PLACEHOLDER-Password-1$");
@@ -215,6 +218,7 @@ namespace Tests
             var person = await Get(migrated, "api/SGPersonas/Details?UserID=" + id);
             Assert.Equal("2345678990101", person.GetProperty("dpi").GetString());
             Assert.True(person.GetProperty("isMigratedUser").GetBoolean());
+            Assert.Equal("22334455", person.GetProperty("labTelefono").GetString());
         }
     }
 }

@@ -217,9 +217,9 @@ namespace Application.Bank
                         });
                     }
 
+                    // A receipt already logged is only noted: the movements below skip the ones already posted.
                     if (rowExits != null)
                     { 
-                        lineasError.Add(lastLine);
                         Hashtrero = true;
                         Information = string.Format("Ya se encuentra un movimiento cargado para la persona {0} en la fila {1}", Convert.ToString(excelSheets[0].Rows[i][8]), lastLine);
                         rpta.Add(new Response
@@ -272,11 +272,8 @@ namespace Application.Bank
                     }
                     catch
                     {
-                        rpta.Add(new Response
-                        {
-                            Information = string.Format("Ocurrio un error al guardar la informacion revisa que el formato de los datos sea el correcto el ultimo registro fue en la fila {0}", lastLine)
-                        });
-                        return Result<List<Response>>.Success(rpta);
+                        File.Delete(exceFile);
+                        return Result<List<Response>>.Failure(string.Format("Ocurrio un error al guardar la informacion revisa que el formato de los datos sea el correcto el ultimo registro fue en la fila {0}", lastLine));
                     }
                 }
                 foreach  (int line in lineasError.Distinct())
@@ -292,6 +289,8 @@ namespace Application.Bank
                     boleta = Convert.ToString(excelSheets[0].Rows[o][3]);
                     CodigoCapacitacion = Convert.ToString(excelSheets[0].Rows[o][4]);
                     CodigoCapacitacion =CodigoCapacitacion.Replace("-", "");
+                    if (lineasError.Contains(o + 1)) continue;
+                    codigoTrans = 0;
                     try
                     {
                         var codigo = await _context.CATTRansxCurso.Where(transXCurso => transXCurso.CodigoBancario == CodigoCapacitacion).Select(transXCurso => new {transaccion=transXCurso.CCTTiposDeTransaccionId}).ToListAsync();
@@ -310,9 +309,10 @@ namespace Application.Bank
                             {
                                 if(codigoTrans != 0)
                                 {
+                                     int operacion = Convert.ToInt32(operacion1[0].Operacion);
                                      if (movimiento.CreateMovement(item.IdCliente, item.Cuenta, codigoTrans, salda, boleta.Replace("-", ""),Convert.ToInt32(excelSheets[0].Rows[o][9]), 0))
                                 {
-                                    item.SaldoActual = movimiento.CalculateCurrentBalance(item.SaldoActual, Convert.ToInt32(operacion1[0].Operacion), salda);
+                                    item.SaldoActual = movimiento.CalculateCurrentBalance(item.SaldoActual, operacion, salda);
                                     cantidad++;
                                     item.FechaUltimoMovimiento = DateTime.Now;
                                 }
@@ -326,7 +326,10 @@ namespace Application.Bank
                     }
                     catch
                     {
-                        continue;
+                        rpta.Add(new Response
+                        {
+                            Information = string.Format("Ocurrio un error al operar el movimiento de la fila {0}", o + 1)
+                        });
                     }
                 };
                 

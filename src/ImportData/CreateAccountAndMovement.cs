@@ -128,7 +128,7 @@ namespace Application.ImportData
                 excelReader.Close();
 
                 //copy excel pages to arrays
-                for (int i = 0; i < excelRecords.Tables.Count; i++)
+                for (int i = 0; i < excelRecords.Tables.Count && i < excelSheets.Length; i++)
                 {
                     excelSheets[i] = excelRecords.Tables[i];
                 }
@@ -269,7 +269,7 @@ namespace Application.ImportData
                     }
 
 
-                    if (account != null && numberTransaction != 1 && movimiento != null)
+                    if (account != null && numberTransaction != 1 && movimiento != null && !movimiento.Pagado)
                     {
                         decimal saldoTest = Convert.ToDecimal(account.SaldoActual) + (value * (decimal)c);
 

@@ -106,7 +106,7 @@ namespace Application.ImportData
                 excelReader.Close();
 
                 //copy excel pages to arrays
-                for (int i = 0; i < excelRecords.Tables.Count; i++)
+                for (int i = 0; i < excelRecords.Tables.Count && i < excelSheets.Length; i++)
                 {
                     excelSheets[i] = excelRecords.Tables[i];
                 }
@@ -202,6 +202,11 @@ namespace Application.ImportData
                         {
                            CreateUserObject(user);
                         }
+                        else
+                        {
+                            response = response + String.Format("Ocurrio un error al crear el usuario {0} en la fila {1} fila ignorada\n", userName, row);
+                            continue;
+                        }
 
 
                         //Create user
@@ -235,7 +240,7 @@ namespace Application.ImportData
                                 LabPuestoFuncional = (Convert.ToString(excelSheets[0].Rows[indexRow][33]) == "NULL") ? null : Convert.ToString(excelSheets[0].Rows[indexRow][33]),
                                 LabRenglon = (Convert.ToString(excelSheets[0].Rows[indexRow][34]) == "NULL") ? null : Convert.ToString(excelSheets[0].Rows[indexRow][34]),
                                 LabEmpresa = (Convert.ToString(excelSheets[0].Rows[indexRow][35]) == "NULL") ? null : Convert.ToString(excelSheets[0].Rows[indexRow][35]),
-                                LabTelefono = (Convert.ToString(excelSheets[0].Rows[indexRow][37]) == "NULL") ? null : Convert.ToString(excelSheets[0].Rows[indexRow][37]),
+                                LabTelefono = (Convert.ToString(excelSheets[0].Rows[indexRow][22]) == "NULL") ? null : Convert.ToString(excelSheets[0].Rows[indexRow][22]),
                                 isMigratedUser = true
 
 
@@ -256,7 +261,7 @@ namespace Application.ImportData
 
                         catch
                         {
-                       
+                            _context.ChangeTracker.Clear();
                             response = response + String.Format("Ocurrio un error al guardar los datos revisa que el formato este bien ultima fila guardada {0}", row);
 
                             
