@@ -30,6 +30,7 @@ namespace Application
             {
                 var query = await _context.Cotizaciones
                 .Where(w=> w.Convenio == request.IdConvenio)
+                .OrderBy(o => o.Id)
                 .ToPagedListAsync(request.Page, request.Size);
 
                 return Result<PaginationDto<CATCoti>>.Success(new PaginationDto<CATCoti>(){

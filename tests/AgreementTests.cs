@@ -202,6 +202,9 @@ namespace Tests
             Assert.False(string.IsNullOrEmpty(agreement.GetProperty("convenio").GetProperty("curso").GetString()));
             Assert.Equal("COT-7", agreement.GetProperty("cotizacion").GetProperty("correlativo").GetString());
             Assert.Equal("Carta", agreement.GetProperty("files").EnumerateArray().Single().GetProperty("descriptionFile").GetString());
+            // An agreement whose dependency is unset is still read.
+            var orphan = await Agreement(admin, entity, 0, edition.Id, 500, 25);
+            Assert.Equal(orphan.Id, (await Get(admin, $"api/CAT_Convenios/GetConvenio?Id={orphan.Id}")).GetProperty("convenio").GetProperty("id").GetInt32());
         }
 
         [Fact]
@@ -218,6 +221,7 @@ namespace Tests
             var accounts = Factory.Db(db => db.CCTCuenta.Where(x => x.IdCliente == entity).ToDictionary(x => x.Cuenta));
             Assert.Equal((1000m, 750m, int.Parse(edition.CodigoCuenta[..2])), (accounts[partial.CodigoInstitucional].SaldoInicial, accounts[partial.CodigoInstitucional].SaldoActual, accounts[partial.CodigoInstitucional].CodigoTipoCuenta));
             Assert.Equal(0m, accounts[full.CodigoInstitucional].SaldoActual);
+            Assert.Equal((5, true), Factory.Db(db => (db.CATConvenios.Find(full.Id).EstadoConvenio, db.CATConvenios.Find(full.Id).Pagado)));
             var movements = Factory.Db(db => db.CCTMovimiento.Where(x => x.Cuenta == partial.CodigoInstitucional).OrderBy(x => x.CodigoTipoTransaccion).Select(x => new { x.CodigoTipoTransaccion, x.Valor }).ToList());
             Assert.Equal(new[] { (9, 1000m), (10, 250m) }, movements.Select(x => (x.CodigoTipoTransaccion, x.Valor)));
             Assert.Equal(4, Factory.Db(db => db.CATConvenios.Find(partial.Id).EstadoConvenio));
@@ -294,15 +298,17 @@ namespace Tests
         {
             var (admin, edition) = await Edition();
             var (entity, dependency) = Entity();
-            var agreement = await Agreement(admin, entity, dependency, edition.Id, 600, 10, participantes: 3);
+            var agreement = await Agreement(admin, entity, dependency, edition.Id, 600, 10, participantes: 4);
+            var noPerson = (await SignUp()).user.GetProperty("userName").GetString();
             Factory.Db(db => { db.CCTPlanCuotas.Add(new CCTPlanCuotas { CATEdicionesId = edition.Id, Monto = 300, CodigoTipoTransaccion = 1 }); return db.SaveChanges(); });
             var tag = Guid.NewGuid().ToString("N")[..8];
             var (dpi1, dpi2) = (Dpi(), Dpi());
 
             var result = await Json(await Import(admin, Header, Participant("a" + tag, dpi1, edition.CodigoCuenta, agreement.CodigoInstitucional), Participant("b" + tag, dpi2, edition.CodigoCuenta, agreement.CodigoInstitucional),
-                Participant("c" + tag, "123", edition.CodigoCuenta, agreement.CodigoInstitucional)));
+                Participant("c" + tag, "123", edition.CodigoCuenta, agreement.CodigoInstitucional), Participant(noPerson, Dpi(), edition.CodigoCuenta, agreement.CodigoInstitucional)));
             var information = result.EnumerateArray().Select(x => x.GetProperty("information").GetString()).ToList();
             Assert.Contains("Error: Usuario no encontrado en la fila 4", information);
+            Assert.Contains("Error: Persona no encontrada en la fila 5", information);
             Assert.Equal("Se guardaron 2 inscripciones", information.Last());
 
             var users = Factory.Db(db => db.Users.Where(x => x.UserName.EndsWith(tag)).Select(x => x.Id).ToList());

@@ -90,8 +90,9 @@ namespace Application.CAT_Convenios
                                 newCuenta.SaldoActual = 0;
                             }
                             // State 4 opens the agreement to payments in ApplyPayment and blocks
-                            // any further editing.
-                            Convenio.EstadoConvenio = 4;
+                            // any further editing; a zero balance closes it paid, in state 5.
+                            Convenio.EstadoConvenio = newCuenta.SaldoActual == 0 ? 5 : 4;
+                            Convenio.Pagado = Convenio.Pagado || newCuenta.SaldoActual == 0;
                             await _context.CCTCuenta.AddAsync(newCuenta);
                             break;
                         default:

@@ -57,7 +57,7 @@ namespace Application.CAT_Convenios
                     Domain.MELRATRADependencia dependencia = await _context.MELRATRADependencias
                     .Where(w => w.Id == response.MELRATRADependenciaId)
                     .SingleOrDefaultAsync();
-                    var de = new MELRATRADependenciaDTO
+                    var de = dependencia == null ? null : new MELRATRADependenciaDTO
                     {
                         Id = dependencia.Id,                                            
                         Dependencia = dependencia.Dependencia,                                            

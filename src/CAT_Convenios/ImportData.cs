@@ -274,6 +274,10 @@ namespace Application.CAT_Convenios
                         {
                             response.Add(new ResponseDto { Information = $"Error: Usuario no encontrado en la fila {currentRow}" });
                         }
+                        else if (!await _context.SGPersona.AnyAsync(x => x.AppUserId == userQuery.Id, cancellationToken))
+                        {
+                            response.Add(new ResponseDto { Information = $"Error: Persona no encontrada en la fila {currentRow}" });
+                        }
                         else if (userIns != null)
                         {
                             response.Add(new ResponseDto { Information = $"La persona en la fila {currentRow} ya se encuentra inscrita en esta edición" });
