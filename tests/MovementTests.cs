@@ -118,8 +118,15 @@ namespace Tests
                 .Select(x => (x.GetProperty("tipo").GetString(), x.GetProperty("total").GetDecimal(), x.GetProperty("movimientos").GetArrayLength()));
             Assert.Equal(new[] { ("Pago Posgrado Demo", -300m, 2), ("Posgrado Demo", 500m, 1) }, tipos);
 
-            var empty = await client.PostAsJsonAsync("api/CCTMovimientos/ListByDateRange", new { _Form = new { fechaInicial = "01/01/2033", fechaFinal = "31/01/2033" } });
-            Assert.Equal("No se encontraron movimientos relacionados con el filtro.", await empty.Content.ReadAsStringAsync());
+            // Only an end date: the movements up to it.
+            var upTo = await Post(client, "api/CCTMovimientos/ListByDateRange", new { _Form = new { fechaFinal = "31/03/2032", tipoCuenta = "Posgrado Demo" } });
+            Assert.Equal(300m, upTo[0].GetProperty("cuentas")[0].GetProperty("totalCargos").GetDecimal());
+            await Post(client, "api/CCTMovimientos/ListByDateRange", new { });
+            foreach (var form in new object[] { new { fechaInicial = "01/01/2033", fechaFinal = "31/01/2033" }, new { tipoCuenta = "Sin Tipo" }, new { tipoMovimiento = "SIN TIPO" } })
+            {
+                var empty = await client.PostAsJsonAsync("api/CCTMovimientos/ListByDateRange", new { _Form = form });
+                Assert.Equal("No se encontraron movimientos relacionados con el filtro.", await empty.Content.ReadAsStringAsync());
+            }
         }
 
         [Fact]
@@ -176,12 +183,14 @@ namespace Tests
                 return db.SaveChanges();
             });
             await Account(client, cliente, "89-01-2031", 41, 100);
+            await Account(client, cliente, "89-02-2031", 41, 200);
 
             var rows = await Post(client, "api/CuentaCorriente/Inscriptions/InscriptionReport", new { _Form = new { iconsulta = "CONTRALORIA " + cliente } });
             var row = rows.EnumerateArray().Single();
             Assert.Equal(first, row.GetProperty("ediciones").GetInt32());
             Assert.Equal("Tomasa", row.GetProperty("nombre").GetString());
-            Assert.Equal(2, (await Post(client, "api/CuentaCorriente/Inscriptions/InscriptionReport", new { _Form = new { iconsulta = cliente } })).GetArrayLength());
+            var both = (await Post(client, "api/CuentaCorriente/Inscriptions/InscriptionReport", new { _Form = new { iconsulta = cliente } })).EnumerateArray();
+            Assert.Equal(new[] { (first, "89-01-2031"), (second, "89-02-2031") }, both.Select(x => (x.GetProperty("ediciones").GetInt32(), x.GetProperty("cuenta").GetString())).OrderBy(x => x.Item1));
         }
     }
 }

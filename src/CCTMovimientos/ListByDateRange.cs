@@ -115,7 +115,7 @@ namespace Application.CCTMovimientos
             {
                 if ((Frm.FechaInicial != "") && (Frm.FechaFinal == "") && (Frm.TipoCuenta == "") && (Frm.TipoMovimiento == ""))
                     return 1;
-                if ((Frm.FechaInicial != "") && (Frm.FechaFinal != "") && (Frm.TipoCuenta == "") && (Frm.TipoMovimiento == ""))
+                if ((Frm.FechaFinal != "") && (Frm.TipoCuenta == "") && (Frm.TipoMovimiento == ""))
                     return 2;
                 if ((Frm.FechaInicial == "") && (Frm.FechaFinal == "") && (Frm.TipoCuenta != "") && (Frm.TipoMovimiento == ""))
                     return 3;
@@ -130,12 +130,12 @@ namespace Application.CCTMovimientos
                 if ((Frm.FechaInicial != "") && (Frm.FechaFinal == "") && (Frm.TipoCuenta != "") && (Frm.TipoMovimiento != ""))
                     return 7;
 
-                if ((Frm.FechaInicial != "") && (Frm.FechaFinal != "") && (Frm.TipoCuenta != "") && (Frm.TipoMovimiento == ""))
+                if ((Frm.FechaFinal != "") && (Frm.TipoCuenta != "") && (Frm.TipoMovimiento == ""))
                     return 8;
-                if ((Frm.FechaInicial != "") && (Frm.FechaFinal != "") && (Frm.TipoCuenta == "") && (Frm.TipoMovimiento != ""))
+                if ((Frm.FechaFinal != "") && (Frm.TipoCuenta == "") && (Frm.TipoMovimiento != ""))
                     return 9;
 
-                if ((Frm.FechaInicial != "") && (Frm.FechaFinal != "") && (Frm.TipoCuenta != "") && (Frm.TipoMovimiento != ""))
+                if ((Frm.FechaFinal != "") && (Frm.TipoCuenta != "") && (Frm.TipoMovimiento != ""))
                     return 10;
                 if ((Frm.FechaInicial == "") && (Frm.FechaFinal == "") && (Frm.TipoCuenta != "") && (Frm.TipoMovimiento != ""))
                     return 11;
@@ -201,74 +201,74 @@ namespace Application.CCTMovimientos
                             descMovimientos = descMovimientos.Where(x => x.Fecha == filterDate).ToList();
                             descCuentas = descCuentas.Where(x => x.Fecha == filterDate).ToList();
                             break;
-                        case 2: //Si existe FechaInicial Y SI existe FechaFinal, NO existe TipoCuenta, NO existe TipoMovimiento
+                        case 2: //Si existe o NO FechaInicial Y SI existe FechaFinal, NO existe TipoCuenta, NO existe TipoMovimiento
                             descMovimientos = descMovimientos.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1).ToList();
                             descCuentas = descCuentas.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1).ToList();
                             break;
                         case 3: //Si NO existe FechaInicial Y NO existe FechaFinal, SI existe TipoCuenta, NO existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account[0].CodigoTipoCuenta;
-                            descCuentas = descCuentas.Where(x => x.Descripcion == type_account[0].Descripcion).ToList();
+                            tmpTypeAccount = type_account.FirstOrDefault()?.CodigoTipoCuenta ?? 0;
+                            descCuentas = descCuentas.Where(x => x.Descripcion == type_account.FirstOrDefault()?.Descripcion).ToList();
                             break;
                         case 4: //Si NO existe FechaInicial Y NO existe FechaFinal, NO existe TipoCuenta, SI existe TipoMovimiento
                             List<int> ids = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento && ids.Contains(x.CodigoTipoTransaccion)).ToListAsync();
                             descMovimientos = descMovimientos.Where(x => x.Descripcion == request._Form.TipoMovimiento).ToList();
-                            descCuentas = descCuentas.Where(x => x.TipoTransaccion == type_number[0].CodigoTipoTransaccion).ToList();
+                            descCuentas = descCuentas.Where(x => x.TipoTransaccion == type_number.FirstOrDefault()?.CodigoTipoTransaccion).ToList();
                             break;
                         case 5: //Si existe FechaInicial Y NO existe FechaFinal, SI existe TipoCuenta, NO existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account1 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account1[0].CodigoTipoCuenta;
+                            tmpTypeAccount = type_account1.FirstOrDefault()?.CodigoTipoCuenta ?? 0;
                             descMovimientos = descMovimientos.Where(x => x.Fecha == filterDate).ToList();
                             descCuentas = descCuentas.Where(x => x.Fecha == filterDate ).ToList();
-                            descCuentas = descCuentas.Where(x => x.Descripcion == type_account1[0].Descripcion).ToList();
+                            descCuentas = descCuentas.Where(x => x.Descripcion == type_account1.FirstOrDefault()?.Descripcion).ToList();
                             break;
                         case 6: //Si existe FechaInicial Y NO existe FechaFinal, NO existe TipoCuenta, SI existe TipoMovimiento
                             List<int> ids1 = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number1 = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento && ids1.Contains(x.CodigoTipoTransaccion)).ToListAsync();
                             descMovimientos = descMovimientos.Where(x => x.Fecha == filterDate && x.Descripcion == request._Form.TipoMovimiento).ToList();
-                            descCuentas = descCuentas.Where(x => x.Fecha == filterDate && x.TipoTransaccion == type_number1[0].CodigoTipoTransaccion).ToList();
+                            descCuentas = descCuentas.Where(x => x.Fecha == filterDate && x.TipoTransaccion == type_number1.FirstOrDefault()?.CodigoTipoTransaccion).ToList();
                             break;
                         case 7: //Si existe FechaInicial Y NO existe FechaFinal, SI existe TipoCuenta, SI existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account2 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account2[0].CodigoTipoCuenta;
+                            tmpTypeAccount = type_account2.FirstOrDefault()?.CodigoTipoCuenta ?? 0;
                             List<int> ids2 = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number2 = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento && ids2.Contains(x.CodigoTipoTransaccion)).ToListAsync();
                             descMovimientos = descMovimientos.Where(x => x.Fecha == filterDate && x.Descripcion == request._Form.TipoMovimiento).ToList();
-                            descCuentas = descCuentas.Where(x => x.Fecha == filterDate && x.TipoTransaccion == type_number2[0].CodigoTipoTransaccion && x.Descripcion == type_account2[0].Descripcion ).ToList();
+                            descCuentas = descCuentas.Where(x => x.Fecha == filterDate && x.TipoTransaccion == type_number2.FirstOrDefault()?.CodigoTipoTransaccion && x.Descripcion == type_account2.FirstOrDefault()?.Descripcion ).ToList();
                             break;
-                        case 8: //Si existe FechaInicial Y SI existe FechaFinal, SI existe TipoCuenta, NO existe TipoMovimiento
+                        case 8: //Si existe o NO FechaInicial Y SI existe FechaFinal, SI existe TipoCuenta, NO existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account3 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account3[0].CodigoTipoCuenta;
+                            tmpTypeAccount = type_account3.FirstOrDefault()?.CodigoTipoCuenta ?? 0;
                             descMovimientos = descMovimientos.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1).ToList();
                             descCuentas = descCuentas.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1).ToList();
-                            descCuentas = descCuentas.Where(x => x.Descripcion == type_account3[0].Descripcion).ToList();
+                            descCuentas = descCuentas.Where(x => x.Descripcion == type_account3.FirstOrDefault()?.Descripcion).ToList();
                             break;
-                        case 9: //Si existe FechaInicial Y SI existe FechaFinal, NO existe TipoCuenta, SI existe TipoMovimiento
+                        case 9: //Si existe o NO FechaInicial Y SI existe FechaFinal, NO existe TipoCuenta, SI existe TipoMovimiento
                             List<int> ids3 = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number3 = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento && ids3.Contains(x.CodigoTipoTransaccion)).ToListAsync();
                             descMovimientos = descMovimientos.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1 && x.Descripcion == request._Form.TipoMovimiento).ToList();
-                            descCuentas = descCuentas.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1 && x.TipoTransaccion == type_number3[0].CodigoTipoTransaccion).ToList();
+                            descCuentas = descCuentas.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1 && x.TipoTransaccion == type_number3.FirstOrDefault()?.CodigoTipoTransaccion).ToList();
                             break;
-                        case 10: //Si existe FechaInicial Y SI existe FechaFinal, SI existe TipoCuenta, SI existe TipoMovimiento
+                        case 10: //Si existe o NO FechaInicial Y SI existe FechaFinal, SI existe TipoCuenta, SI existe TipoMovimiento
                             List<Domain.CCTTiposDeCuenta> type_account4 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account4[0].CodigoTipoCuenta;
+                            tmpTypeAccount = type_account4.FirstOrDefault()?.CodigoTipoCuenta ?? 0;
                             List<int> ids4 = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number4 = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento
                                                                                && ids4.Contains(x.CodigoTipoTransaccion)).ToListAsync();
                             descMovimientos = descMovimientos.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1 && x.Descripcion == request._Form.TipoMovimiento).ToList();
-                            descCuentas = descCuentas.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1 && x.TipoTransaccion == type_number4[0].CodigoTipoTransaccion
-                                                                 && x.Descripcion == type_account4[0].Descripcion).ToList();
+                            descCuentas = descCuentas.Where(x => x.Fecha >= filterDate && x.Fecha <= filterDate1 && x.TipoTransaccion == type_number4.FirstOrDefault()?.CodigoTipoTransaccion
+                                                                 && x.Descripcion == type_account4.FirstOrDefault()?.Descripcion).ToList();
                             break;
                         case 11: //Si NO existe FechaInicial Y NO existe FechaFinal, SI existe TipoCuenta, SI existe TipoMovimiento.
                             List<Domain.CCTTiposDeCuenta> type_account5 = await _context.CCTTiposDeCuenta.Where(x => x.Descripcion == request._Form.TipoCuenta).Distinct().ToListAsync();
-                            tmpTypeAccount = type_account5[0].CodigoTipoCuenta;
+                            tmpTypeAccount = type_account5.FirstOrDefault()?.CodigoTipoCuenta ?? 0;
                             List<int> ids5 = await _context.CCTCuentas.Select(x => x.TipoTransaccion).Distinct().ToListAsync();
                             List<Domain.CCTTiposDeTransaccion> type_number5 = await _context.CCTTiposDeTransaccion.Where(x => x.Descripcion == request._Form.TipoMovimiento
                                                                                && ids5.Contains(x.CodigoTipoTransaccion)).ToListAsync();
                             descMovimientos = descMovimientos.Where(x => x.Descripcion == request._Form.TipoMovimiento).ToList();
-                            descCuentas = descCuentas.Where(x => x.TipoTransaccion == type_number5[0].CodigoTipoTransaccion
-                                                                 && x.Descripcion == type_account5[0].Descripcion).ToList();
+                            descCuentas = descCuentas.Where(x => x.TipoTransaccion == type_number5.FirstOrDefault()?.CodigoTipoTransaccion
+                                                                 && x.Descripcion == type_account5.FirstOrDefault()?.Descripcion).ToList();
                             break;
                         default:
                             break;
@@ -357,8 +357,8 @@ namespace Application.CCTMovimientos
                     datos.Add(
                         new ResponseData
                         {   
-                            FechaInicial = request._Form.FechaInicial != "" ? string.Format("{0:dd/MM/yyyy}", DateTime.ParseExact(request._Form.FechaInicial, "dd/MM/yyyy",null)) : string.Format("{0:dd/MM/yyyy}", descMovimientos.Min(x => x.Fecha)),
-                            FechaFinal = request._Form.FechaFinal != "" ? string.Format("{0:dd/MM/yyyy}", DateTime.ParseExact(request._Form.FechaFinal, "dd/MM/yyyy",null)) : string.Format("{0:dd/MM/yyyy}", descMovimientos.Max(x => x.Fecha)),
+                            FechaInicial = (request._Form?.FechaInicial ?? "") != "" ? string.Format("{0:dd/MM/yyyy}", DateTime.ParseExact(request._Form.FechaInicial, "dd/MM/yyyy",null)) : string.Format("{0:dd/MM/yyyy}", descMovimientos.Min(x => x.Fecha)),
+                            FechaFinal = (request._Form?.FechaFinal ?? "") != "" ? string.Format("{0:dd/MM/yyyy}", DateTime.ParseExact(request._Form.FechaFinal, "dd/MM/yyyy",null)) : string.Format("{0:dd/MM/yyyy}", descMovimientos.Max(x => x.Fecha)),
                             Cuentas = test4
                         }
                     );

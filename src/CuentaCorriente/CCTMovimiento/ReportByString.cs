@@ -118,16 +118,16 @@ namespace Application.CuentaCorriente.CCTMovimiento
 
                 if (!muestradoFechaInicio)
                 {
-                    // With no start date, the earliest movement date is used; Min throws on an
-                    // empty table.
-                    nuevaFechaInicial = _context.CCTMovimiento.Min(x => x.Fecha);
+                    // With no start date, the earliest movement date is used; an empty table
+                    // leaves the default date.
+                    nuevaFechaInicial = _context.CCTMovimiento.Min(x => (DateTime?)x.Fecha) ?? nuevaFechaInicial;
                     bitacora("Establecio fecha minima de BD: " + nuevaFechaInicial.ToString());
                     muestradoFechaInicio = true;
                 }
 
                 if (!muestradoFechaFinal)
                 {
-                    nuevaFechaFinal = _context.CCTMovimiento.Max(x => x.Fecha);
+                    nuevaFechaFinal = _context.CCTMovimiento.Max(x => (DateTime?)x.Fecha) ?? nuevaFechaFinal;
                     bitacora("Estableci fecha maxima de BD: " + nuevaFechaFinal.ToString());
                     muestradoFechaFinal = true;
                 }

@@ -94,9 +94,8 @@ namespace Application.CuentaCorriente.Inscriptions
                 }
              
 
-                // Both joins are inner joins: an enrolment with no SGPersona row, or a person with
-                // no CCTCuenta row keyed by IdCliente, is dropped, and a person with several
-                // accounts yields one row per account.
+                // Both joins are inner joins: an enrolment with no SGPersona row, or with no
+                // CCTCuenta row of its person for its edition's account code, is dropped.
                 consulta = await _context.CATInscripciones
                    .Join(_context.SGPersona,
                    Ins => Ins.AppUserId,
@@ -105,8 +104,8 @@ namespace Application.CuentaCorriente.Inscriptions
 
 
                    .Join(_context.CCTCuenta,
-                   ope => ope.Ins.AppUserId,
-                   cuenta => cuenta.IdCliente,
+                   ope => new { IdCliente = ope.Ins.AppUserId, Cuenta = ope.Ins.CATEdiciones.CodigoCuenta },
+                   cuenta => new { cuenta.IdCliente, cuenta.Cuenta },
                    (cuenta, ope) => new InscripcionResultado
                    {
                        cuenta = ope.Cuenta,
@@ -165,7 +164,7 @@ namespace Application.CuentaCorriente.Inscriptions
                        Limpiatilde(x.DPI).Contains(textoConsultado) ||
                        Limpiatilde(x.NIT).Contains(textoConsultado) ||
                        Limpiatilde(x.Departamento).Contains(Limpiatilde(textoConsultado)) ||
-                        x.InsActiva.ToString().Contains(textoConsultado) ||
+                       Limpiatilde(x.InsActiva.ToString()).Contains(textoConsultado) ||
                        Limpiatilde(x.FechaNacimiento).Contains(textoConsultado) ||
                        Limpiatilde(x.Genero).Contains(textoConsultado) ||
                        Limpiatilde(x.IdentidadCultural).Contains(textoConsultado) ||
