@@ -66,6 +66,10 @@ namespace Tests
             Assert.Equal($"{prefix}-{number + 1:00}", second.GetProperty("codigoCurso").GetString());
             Assert.Equal($"cursos/{prefix}-{number:00}-image.png", first.GetProperty("imageUrl").GetString());
             Assert.Equal($"cursos/{prefix}-{number:00}-banner.png", first.GetProperty("bannerUrl").GetString());
+            // Suffixes count on past 99, and a code without a hyphen has none.
+            Factory.Db(db => { db.CATCursos.AddRange(new CATCursos { CodigoCurso = $"{prefix}-99", Nombre = Unique("Diplomado") }, new CATCursos { CodigoCurso = prefix + "7", Nombre = Unique("Curso") }); return db.SaveChanges(); });
+            Assert.Equal($"{prefix}-100", (await CreateCourse(client, prefix, Unique("Diplomado en Riesgos"))).GetProperty("codigoCurso").GetString());
+            Assert.Equal($"{prefix}-101", (await CreateCourse(client, prefix, Unique("Diplomado en Seguros"))).GetProperty("codigoCurso").GetString());
 
             var id = second.GetProperty("id").GetInt32();
             var update = new MultipartFormDataContent
@@ -125,6 +129,9 @@ namespace Tests
             var mine = (await Get(client, "api/CAT/CATCursos/ListMyCourses")).EnumerateArray().ToList();
             Assert.Equal(edition.CodigoCuenta, mine.Single(x => x.GetProperty("id").GetInt32() == virtualCourse).GetProperty("editions").GetProperty("codigoCuenta").GetString());
             Assert.Contains(mine, x => x.GetProperty("id").GetInt32() == presencial);
+            Factory.Db(db => { db.CATInscripciones.Add(new CATInscripciones { AppUserId = userId, CATEdicionesId = edition.Id, FechaCreacion = DateTime.Now }); return db.SaveChanges(); });
+            var enrolled = await Get(client, $"api/CAT/CATCursos/ListMyCourses?Student={userId}");
+            Assert.Equal(virtualCourse, Assert.Single(enrolled.EnumerateArray()).GetProperty("id").GetInt32());
         }
 
         [Fact]
@@ -140,6 +147,8 @@ namespace Tests
             Assert.Equal(running.Id, Assert.Single(rows).GetProperty("editionId").GetInt32());
             var editions = rows[0].GetProperty("ediciones").EnumerateArray().Select(x => x.GetProperty("id").GetInt32()).ToList();
             Assert.Equal(new[] { running.Id, future.Id }.OrderBy(x => x), editions.OrderBy(x => x));
+            Assert.Single((await Get(client, $"api/CATCurso/ListByProfessor?Professor={userId}")).EnumerateArray(), x => x.GetProperty("id").GetInt32() == course);
+            Assert.DoesNotContain((await Get(client, $"api/CATCurso/ListByProfessor?Professor={Guid.NewGuid()}")).EnumerateArray(), x => x.GetProperty("id").GetInt32() == course);
         }
 
         [Fact]
@@ -165,6 +174,9 @@ namespace Tests
             Assert.Contains((await Get(client, "api/CATEdicion/List")).EnumerateArray(), x => x.GetProperty("id").GetInt32() == second.Id);
             await Post(client, "api/CATEdicion/Edit", new { catEdiciones = new { id = second.Id, catCursosId = courseId, numeroEdicion = 2, codigoCuenta = second.CodigoCuenta, year = second.Year, limiteCupo = 12, fechaDeInicioInscripcion = DateTime.Today } });
             Assert.Equal(12, (await Get(client, $"api/CATEdicion/Details?Id={second.Id}")).GetProperty("limiteCupo").GetInt32());
+            var teacher = Guid.NewGuid().ToString();
+            await Post(client, "api/CATEdicion/Edit", new { catEdiciones = new { id = second.Id, catCursosId = courseId, numeroEdicion = 2, codigoCuenta = second.CodigoCuenta, year = second.Year, catedratico = teacher } });
+            Assert.Equal(new[] { teacher }, Factory.Db(db => db.CATCatedraticos.Where(x => x.CATEdicionesId == second.Id).Select(x => x.SGPersonaId).ToArray()));
             await Post(client, "api/CATEdicion/Delete", new { id = second.Id });
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/CATEdicion/Details?Id={second.Id}")).StatusCode);
         }
@@ -179,6 +191,10 @@ namespace Tests
             var response = await client.PostAsJsonAsync("api/CATEdicion/Create", Edition(course, 3, userId));
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
             Assert.Equal("El número de la edición no cumple con la secuencia de ediciones guardadas", await response.Content.ReadAsStringAsync());
+            // A failure after the edition's first save leaves no edition behind.
+            var leveled = Factory.Db(db => { var c = db.CATCursos.Add(new CATCursos { CodigoCurso = Prefix() + "-01", Nombre = Unique("Diplomado en Protocolo"), Nivel = "Avanzado" }).Entity; db.SaveChanges(); return c; });
+            Assert.Equal(HttpStatusCode.BadRequest, (await client.PostAsJsonAsync("api/CATEdicion/Create", Edition(leveled.Id, 1, userId))).StatusCode);
+            Assert.False(Factory.Db(db => db.CATEdiciones.Any(x => x.CATCursosId == leveled.Id)));
         }
 
         [Fact]

@@ -191,6 +191,7 @@ namespace Tests
             var pdf = (await Get(client, "api/CATCurso/PDFStudentsGrade?CourseId=" + curso)).GetBytesFromBase64();
             using var document = PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(pdf), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import);
             Assert.True(document.PageCount >= 1);
+            Assert.Equal(1, document.PageCount); // the report once, not once per student
         }
     }
 }

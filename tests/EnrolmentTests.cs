@@ -70,15 +70,21 @@ namespace Tests
         private static int MoodleId(JsonElement state, string dpi)
             => state.GetProperty("users").EnumerateArray().Single(x => x.GetProperty("username").GetString() == dpi).GetProperty("id").GetInt32();
 
+        private static string Age(JsonElement state, string dpi) => state.GetProperty("users").EnumerateArray().Single(x => x.GetProperty("username").GetString() == dpi)
+            .GetProperty("customfields").EnumerateArray().Single(x => x.GetProperty("type").GetString() == "edad").GetProperty("value").GetString();
+
+        private void BornTomorrow(string id, int years) => Factory.Db(db => { db.SGPersona.Find(id).FechaNacimiento = DateTime.Today.AddDays(1).AddYears(-years).ToString("yyyy-MM-dd"); return db.SaveChanges(); });
+
         private static bool Has(JsonElement state, string list, int user, int course)
             => state.GetProperty(list).EnumerateArray().Any(x => x.GetProperty("userid").GetInt32() == user && x.GetProperty("courseid").GetInt32() == course);
 
         [Fact]
         public async Task Approving_charges_the_fee_opens_the_account_and_enrols_in_moodle_and_rejecting_frees_the_seat()
         {
-            var (admin, prefix, _, edition) = await Course();
+            var (admin, prefix, courseId, edition) = await Course();
             var (_, student, dpi) = await Student();
             var (_, other, _) = await Student();
+            BornTomorrow(student, 30);
             var approved = PreEnrol(student, edition.Id, 350);
             var rejected = PreEnrol(other, edition.Id);
 
@@ -92,6 +98,23 @@ namespace Tests
             Assert.Equal(edition.CupoActual - 1, Factory.Db(db => db.CATEdiciones.Find(edition.Id).CupoActual));
             var state = await MoodleState(Factory);
             Assert.True(Has(state, "enrolments", MoodleId(state, dpi), edition.Id));
+            Assert.Equal("29", Age(state, dpi));
+
+            // Half off the opening of a second edition's account: half of that edition's fee; an existing Moodle user is updated.
+            var second = await CreateEdition(Factory, admin, courseId, 2, edition.AprobadoPor);
+            var (_, exempt, exemptDpi) = await Student();
+            await MoodleUser(exemptDpi);
+            BornTomorrow(exempt, 40);
+            Factory.Db(db =>
+            {
+                var t = db.CCTExoneracionesTransXCursos.Add(new CCTExoneracionesTransXCursos { CATCursosId = courseId, Transacciones = "APERTURA DE CUENTA" }).Entity;
+                db.SaveChanges();
+                db.CCTExoneraciones.Add(new CCTExoneraciones { Transacciones = t.Id, UserAlumnoId = exempt, CATEdicionesId = edition.Id, Estado = 1, porcentaje_de_solicitud = 50 });
+                return db.SaveChanges();
+            });
+            await Post(admin, "api/Inscriptions/Approve", new { dto = new { id = PreEnrol(exempt, second.Id, 200), estado = 1 } });
+            Assert.Equal(100m, Factory.Db(db => db.CCTCuenta.Single(x => x.IdCliente == exempt).SaldoActual));
+            Assert.Equal("39", Age(await MoodleState(Factory), exemptDpi));
         }
 
         [Fact]

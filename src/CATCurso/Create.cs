@@ -43,15 +43,15 @@ namespace Application.CATCurso
                 var cursos = await _context.CATCursos.Where(x => x.CodigoCurso == request.cursos.CodigoCurso || x.Nombre == request.cursos.Nombre).ToListAsync() ;
                 int correlativo = 0;
                 // Picks the highest suffix among codes whose first two characters equal the
-                // requested prefix. The comparison is between strings, so "09" beats "10" but
-                // loses to "11".
-                string maxCorrelativo = _context.CATCursos.Where(x => (x.CodigoCurso.Substring(0, 2) == request.cursos.CodigoCurso)).ToList().Select(q => {
+                // requested prefix. The suffixes are compared as numbers, so "100" beats "99"; a
+                // code without a hyphen has no suffix and is passed over.
+                int? maxCorrelativo = _context.CATCursos.Where(x => (x.CodigoCurso.Substring(0, 2) == request.cursos.CodigoCurso)).ToList().Select(q => {
                     string[] parts = q.CodigoCurso.Split('-');
-                    return parts.ElementAt(1);
+                    return parts.Length > 1 ? int.Parse(parts[1]) : (int?)null;
                 }).Max();
                 // With no matching codes the number starts at 0, so the first course gets suffix
                 // 01.
-                correlativo = (maxCorrelativo != null ? int.Parse(maxCorrelativo) : 0);
+                correlativo = (maxCorrelativo != null ? maxCorrelativo.Value : 0);
                 correlativo++;
 
                 ToolBoxHelper _helper = new ToolBoxHelper();

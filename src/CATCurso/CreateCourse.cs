@@ -48,12 +48,8 @@ namespace Application.CATCurso
                 var resultado = await _context.SaveChangesAsync() > 0;
                 if (!resultado) return Result<CATCursos>.Failure("Error al crear El curso");
 
-                // The course returned is the one with the highest Id, which is not always the row
-                // just added.
-                var maxItems = await _context.CATCursos.MaxAsync(x => x.Id);
-                var maximoCurso = maxItems;
-                
-                var cursos = await _context.CATCursos.FirstOrDefaultAsync(x => x.Id == maximoCurso);
+                // The course returned is the row just added, found by the Id its save gave it.
+                var cursos = await _context.CATCursos.FirstOrDefaultAsync(x => x.Id == catCursos.Id);
                 return Result<CATCursos>.Success(cursos);
             }
         }

@@ -109,8 +109,10 @@ namespace Application.CATCurso
 
                     return Result<List<GradesJson>>.Success(jsonResponse);
                 }
-                catch (Exception)
+                catch (Exception ex) when (ex is not System.Data.Common.DbException && ex is not OperationCanceledException)
                 {
+                    // Only an answer without grades means no courses; database errors and
+                    // cancellation are not hidden.
                     return Result<List<GradesJson>>.Failure("No se encontraron cursos para este usuario");
                 }
             }

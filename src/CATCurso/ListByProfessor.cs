@@ -13,8 +13,8 @@ using Microsoft.EntityFrameworkCore;
 namespace Application.CATCurso
 {
     /// <summary>
-    /// Lists the courses whose edition is running right now, each with every edition of that
-    /// course.
+    /// Lists the courses whose edition taught by the given professor is running right now, each
+    /// with every edition of that course.
     /// </summary>
     public class ListByProfessor
     {
@@ -33,14 +33,15 @@ namespace Application.CATCurso
 
             public async Task<Result<List<CourseProfessorDto>>> Handle(Query request, CancellationToken cancellationToken)
             {
-                // The Professor value in the query is never applied, so rows from every
-                // professor's assignments are returned; a course with two professors appears once
-                // per assignment.
+                // Only the given professor's assignments are read; without a Professor value rows
+                // from every professor's assignments are returned, a course with two professors
+                // once per assignment.
                 var currentClasses = await (from c in _context.CATCatedraticos
                                              join d in _context.CATEdiciones
                                               on c.CATEdicionesId equals d.Id
                                              join f in _context.CATCursos
                                              on d.CATCursosId equals f.Id
+                                             where request.Professor == Guid.Empty || c.SGPersonaId == request.Professor.ToString()
                                              select new CourseProfessorDto
                                              {
                                                  EditionId = d.Id,

@@ -56,6 +56,8 @@ namespace Application.CATCurso
                         {
                             fs.CopyTo(memoryStream);
                         }
+                        // Back to the start, where the reader looks for the PDF header.
+                        memoryStream.Position = 0;
 
                         // Reader and writer share the same stream, and the writer is closed at
                         // once; the bytes are then copied out so a fresh reader and writer can
@@ -71,14 +73,14 @@ namespace Application.CATCurso
 
 
                         // The header joins the course's Certificacion to CATTrimestres.Id; if no
-                        // row matches, header is null and the paragraph is empty.
+                        // row matches, header is null and the paragraph is left empty.
                         string header = await (from t in _context.CATCursos
                                                join x in _context.CATTrimestres
                                                on t.Certificacion equals x.Id
                                                where t.Id == request.CourseId
                                                select x.Nombre + " " + x.Year).FirstOrDefaultAsync();
 
-                        Paragraph pHeaderSchedule = new Paragraph(header);
+                        Paragraph pHeaderSchedule = new Paragraph(header ?? string.Empty);
                         PdfFont fontA = PdfFontFactory.CreateFont(StandardFonts.HELVETICA);
                         pHeaderSchedule.SetFont(fontA);
                         pHeaderSchedule.SetFontSize(15);
@@ -105,10 +107,9 @@ namespace Application.CATCurso
                                                                                                                          VC.FechaDeEmision
                                                                                                                      }).Select(x => ValueTuple.Create(x.CourseName, x.TotalMax, x.StartDate, x.EndDate, x.Catedratico_firstName, x.Catedratico_lastName, x.FechaDeEmision)).FirstOrDefaultAsync();
 
-                        // The whole block of title, dates, table and footer runs once per student
-                        // row, so a course with n students repeats the report n times, and with no
-                        // students the PDF gets only the header.
-                        PdfCourseTable.ForEach(x =>
+                        // The block of title, dates, table and footer is written once when the
+                        // course has students; with no students the PDF gets only the header.
+                        if (PdfCourseTable.Any())
                         {
                             Paragraph pDescriptionTitle = new Paragraph(CourseName);
                             PdfFont fontC = PdfFontFactory.CreateFont(StandardFonts.HELVETICA);
@@ -130,20 +131,15 @@ namespace Application.CATCurso
                             pCourseData.SetMarginTop(50f);
                             doc.Add(pCourseData);
 
-                            // Also nested per student, so the duration line is written n times
-                            // inside each block, n×n overall.
-                            PdfCourseTable.ForEach(y =>
-                           {
-                               var contentDuration = "Duración del curso en horas: " + TotalMax.ToString();
-                               Paragraph pCourseDuration = new Paragraph(contentDuration);
-                               PdfFont font1 = PdfFontFactory.CreateFont(StandardFonts.HELVETICA);
-                               pCourseDuration.SetFont(font1);
-                               pCourseDuration.SetFontSize(12);
-                               pCourseDuration.SetFontColor(ColorConstants.BLACK);
-                               pCourseDuration.SetTextAlignment(TextAlignment.CENTER);
-                               pCourseDuration.SetMarginTop(20f);
-                               doc.Add(pCourseDuration);
-                           });
+                            var contentDuration = "Duración del curso en horas: " + TotalMax.ToString();
+                            Paragraph pCourseDuration = new Paragraph(contentDuration);
+                            PdfFont font1 = PdfFontFactory.CreateFont(StandardFonts.HELVETICA);
+                            pCourseDuration.SetFont(font1);
+                            pCourseDuration.SetFontSize(12);
+                            pCourseDuration.SetFontColor(ColorConstants.BLACK);
+                            pCourseDuration.SetTextAlignment(TextAlignment.CENTER);
+                            pCourseDuration.SetMarginTop(20f);
+                            doc.Add(pCourseDuration);
 
                             // Ten relative widths, one per heading below; changing the column
                             // count means changing both arrays together.
@@ -167,8 +163,7 @@ namespace Application.CATCurso
                                                            .SetHorizontalAlignment(HorizontalAlignment.CENTER);
                                 pdfTableStudent.AddCell(headerTable.Add(headertext));
                             }
-                            // Running number for the No column, starting at 1 and reset for every
-                            // repeated block.
+                            // Running number for the No column, starting at 1.
                             int conteo = 1;
                             PdfCourseTable.ForEach(x =>
                             {
@@ -211,8 +206,6 @@ namespace Application.CATCurso
 
                             doc.Add(tableFooter);
                         }
-
-                        );
                         // Closing the document finishes writing into output; ToArray must come
                         // after it or the PDF is incomplete.
                         doc.Close();

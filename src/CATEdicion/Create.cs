@@ -15,8 +15,8 @@ using System.Threading.Tasks;
 namespace Application.CATEdicion
 {
     /// <summary>
-    /// Handler for creating a course edition: it checks numbering, builds the edition code, creates
-    /// the online course, then stores the teacher and process dates.
+    /// Handler for creating a course edition: it checks numbering, builds the edition code, stores
+    /// the edition with its teacher and process dates, then creates the online course.
     /// </summary>
     public class Create
     {
@@ -85,7 +85,7 @@ namespace Application.CATEdicion
                 };
 
                 // Only tracked here; nothing reaches the database until the save inside the try
-                // block.
+                // block, and nothing stays there unless the transaction is committed.
                 _context.CATEdiciones.Add(nuevaEdicion);
 
                 // The online course name uses the edition number in Roman numerals; for example, 4
@@ -93,11 +93,9 @@ namespace Application.CATEdicion
                 var courseName = curso.Nombre + " " + _helper.ToRoman(request.CATEdiciones.NumeroEdicion)
                                 + " EDICION";
                 
+                using var transaccion = await _context.Database.BeginTransactionAsync(cancellationToken);
                 try
                 {
-                   // The online course is created before the first save, so a failed save can
-                   // leave a course with no edition row.
-                   await _moodle.createCourses( courseName, 3);
                     // This first save assigns nuevaEdicion.Id, and the teacher and date rows below
                     // need that key.
                     await _context.SaveChangesAsync(cancellationToken);
@@ -136,14 +134,18 @@ namespace Application.CATEdicion
                         _context.CATFechaProceso.Add(fpPropedeutico);
                     }
 
-                    // A second save stores the teacher and dates; if it fails, the edition row
-                    // from the first save remains.
+                    // A second save stores the teacher and dates; if it fails, the transaction is
+                    // not committed, so the edition row from the first save is dropped too.
                     await _context.SaveChangesAsync(cancellationToken);
+                    await transaccion.CommitAsync(cancellationToken);
+                    // The online course is created once the edition is stored, so a failed save
+                    // leaves no course without an edition row.
+                    await _moodle.createCourses( courseName, 3);
                 }
                 catch (Exception ex)
                 {
-                   // Any failure in the online course call or either save comes back as a failure
-                   // carrying the exception message.
+                   // Any failure in either save comes back as a failure carrying the exception
+                   // message; the online course call reports its own errors in its answer.
                    return Result<Unit>.Failure("Error: " + ex.Message); 
                 }
 

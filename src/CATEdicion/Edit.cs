@@ -68,9 +68,9 @@ namespace Application.CATEdicion
                     // The teacher link is touched only when a teacher id is sent; an empty value
                     // leaves the current links as they are.
                     if(!string.IsNullOrEmpty(request.CATEdiciones.Catedratico)){
-                        // The search matches this same teacher, so links to other teachers on the
-                        // edition stay.
-                        var relacionactual = await _context.CATCatedraticos.Where(a=>a.SGPersonaId == request.CATEdiciones.Catedratico && a.CATEdicionesId == request.CATEdiciones.Id).FirstOrDefaultAsync(); 
+                        // The edition's current teacher link, whichever teacher it names, is
+                        // replaced by the link to the sent teacher.
+                        var relacionactual = await _context.CATCatedraticos.Where(a=>a.CATEdicionesId == request.CATEdiciones.Id).FirstOrDefaultAsync(); 
 
                          if(relacionactual!=null){
                             _context.Remove(relacionactual); 

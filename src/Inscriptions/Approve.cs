@@ -149,22 +149,20 @@ namespace Application.Inscriptions
 
                         //cuotas de inscripcion
                         var feesInscription = await _context.CCTPlanCuotas
-                            .Where(x => x.CATEdiciones.CATCursosId == inscription.CATEdiciones.CATCursosId)
+                            .Where(x => x.CATEdiciones.Id == inscription.CATEdiciones.Id)
                             .Where(x => x.CodigoTipoTransaccion == 1)
-                            .Where(x => x.CATEdiciones.Year == now.Year)
                             .FirstOrDefaultAsync(cancellationToken);
 
                         if (feesInscription == null)
                         {
                             return Result<Unit>.Failure("No se encontraron cuotas configuradas para inscripción");
                         }
-                        // Takes the exemption's porcentaje_de_solicitud as a share of the fee,
-                        // times 100, rounded to a whole number. For example, 50 against a fee of
-                        // 200 gives 25.
-                        var porcenajeExoneracion = (decimal)(int)Math.Round((double)hasExoneration.porcentaje_de_solicitud / (double)feesInscription.Monto * 100);
+                        // Takes the exemption's porcentaje_de_solicitud as a percent of the fee. For
+                        // example, 50 against a fee of 200 gives 100.
+                        var porcenajeExoneracion = feesInscription.Monto * hasExoneration.porcentaje_de_solicitud / 100;
                         // The value from above is subtracted from the fee only when the exemption
                         // lists the account-opening transaction. With the example above, 200
-                        // becomes 175. Otherwise the full fee is charged.
+                        // becomes 100. Otherwise the full fee is charged.
                         montoInscripcion = applyToInscription ? feesInscription.Monto - porcenajeExoneracion : feesInscription.Monto;//si la exoneracion aplica, restamos el porcentaje
                     }
                     else

@@ -34,8 +34,9 @@ namespace Application.CAT.CATCursos
                 // delegation row whose Id equals the course's Certificacion, or null if there
                 // is none. FechaPago, Honorarios and TipoPago come from a non-deleted
                 // CATSolicitudAsignacionDocentes row for the course and fall back to their
-                // defaults when there is none.
-                List<LstCoursesDto> cursos = await _context.CATCursos.Select(a => new LstCoursesDto
+                // defaults when there is none. With a Student value only the courses with an
+                // edition that student is enrolled in are listed.
+                List<LstCoursesDto> cursos = await _context.CATCursos.Where(a => request.Student == null || _context.CATInscripciones.Any(i => i.AppUserId == request.Student && i.CATEdiciones.CATCursosId == a.Id)).Select(a => new LstCoursesDto
                 {
                     Id = a.Id,
                     Nombre = a.Nombre,
@@ -60,10 +61,10 @@ namespace Application.CAT.CATCursos
                 // copies values already held in memory (Nombre, Contacto, Delegacion). This runs
                 // one synchronous query per course. Editions is null when a course has no edition.
                 // Without an ordering, which edition is returned when there are several is up to
-                // the database.
+                // the database; with a Student value it is one the student is enrolled in.
                 foreach (var x in cursos)
                 {
-                    x.Editions = _context.CATEdiciones.Where(a => a.CATCursosId == x.Id).Select(a => new LstCourseEditions
+                    x.Editions = _context.CATEdiciones.Where(a => a.CATCursosId == x.Id && (request.Student == null || _context.CATInscripciones.Any(i => i.AppUserId == request.Student && i.CATEdicionesId == a.Id))).Select(a => new LstCourseEditions
                     {
                         Id = a.Id,
                         InCourse = a.is_active,
