@@ -15,8 +15,8 @@ using System.Threading.Tasks;
 namespace Application.CATEdicion
 {
     /// <summary>
-    /// Handler for creating a course edition: it checks numbering, builds the edition code, stores
-    /// the edition with its teacher and process dates, then creates the online course.
+    /// Handler for creating a course edition: it checks numbering, builds the edition code, creates
+    /// the online course, then stores the teacher and process dates.
     /// </summary>
     public class Create
     {
@@ -96,6 +96,9 @@ namespace Application.CATEdicion
                 using var transaccion = await _context.Database.BeginTransactionAsync(cancellationToken);
                 try
                 {
+                   // The online course is created before the first save, so a failed save can
+                   // leave a course with no edition row.
+                   await _moodle.createCourses( courseName, 3);
                     // This first save assigns nuevaEdicion.Id, and the teacher and date rows below
                     // need that key.
                     await _context.SaveChangesAsync(cancellationToken);
@@ -138,14 +141,11 @@ namespace Application.CATEdicion
                     // not committed, so the edition row from the first save is dropped too.
                     await _context.SaveChangesAsync(cancellationToken);
                     await transaccion.CommitAsync(cancellationToken);
-                    // The online course is created once the edition is stored, so a failed save
-                    // leaves no course without an edition row.
-                    await _moodle.createCourses( courseName, 3);
                 }
                 catch (Exception ex)
                 {
-                   // Any failure in either save comes back as a failure carrying the exception
-                   // message; the online course call reports its own errors in its answer.
+                   // Any failure in the online course call or either save comes back as a failure
+                   // carrying the exception message.
                    return Result<Unit>.Failure("Error: " + ex.Message); 
                 }
 
