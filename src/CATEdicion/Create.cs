@@ -85,7 +85,7 @@ namespace Application.CATEdicion
                 };
 
                 // Only tracked here; nothing reaches the database until the save inside the try
-                // block.
+                // block, and nothing stays there unless the transaction is committed.
                 _context.CATEdiciones.Add(nuevaEdicion);
 
                 // The online course name uses the edition number in Roman numerals; for example, 4
@@ -93,6 +93,7 @@ namespace Application.CATEdicion
                 var courseName = curso.Nombre + " " + _helper.ToRoman(request.CATEdiciones.NumeroEdicion)
                                 + " EDICION";
                 
+                using var transaccion = await _context.Database.BeginTransactionAsync(cancellationToken);
                 try
                 {
                    // The online course is created before the first save, so a failed save can
@@ -136,9 +137,10 @@ namespace Application.CATEdicion
                         _context.CATFechaProceso.Add(fpPropedeutico);
                     }
 
-                    // A second save stores the teacher and dates; if it fails, the edition row
-                    // from the first save remains.
+                    // A second save stores the teacher and dates; if it fails, the transaction is
+                    // not committed, so the edition row from the first save is dropped too.
                     await _context.SaveChangesAsync(cancellationToken);
+                    await transaccion.CommitAsync(cancellationToken);
                 }
                 catch (Exception ex)
                 {
