@@ -50,10 +50,10 @@ namespace Tests
             Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("api/CCTTiposDeDocumentos/Details?CodigoTipoDocumento=1")).StatusCode);
         }
 
-        private static object Transaction(int code, string description, string operacion) => new
+        private static object Transaction(int code, string description, string operacion, decimal valor = 1) => new
         {
             codigoTipoTransaccion = code, descripcion = description, operacion, automatica = "N", documentoAmpara = "R",
-            generaComision = "N", porcentaje = 1, valorFijo = 1, operador = "+", tipoDoc = "1", imprimeRecibo = "S"
+            generaComision = "N", porcentaje = valor, valorFijo = valor, operador = "+", tipoDoc = "1", imprimeRecibo = "S"
         };
 
         [Fact]
@@ -61,7 +61,7 @@ namespace Tests
         {
             var client = await SignedIn();
             await Post(client, "api/CCTTiposDeTransacciones/Create", new { cctTiposDeTransaccion = Transaction(301, "Cargo inscripción", "1") });
-            await Post(client, "api/CCTTiposDeTransacciones/Create", new { cctTiposDeTransaccion = Transaction(302, "Pago tarjeta", "-1") });
+            await Post(client, "api/CCTTiposDeTransacciones/Create", new { cctTiposDeTransaccion = Transaction(302, "Pago tarjeta", "-1", 0) });
             await Post(client, "api/CCTTiposDeTransacciones/Edit", new { cctTiposDeTransaccion = Transaction(302, "Pago con tarjeta", "-1") });
 
             var increments = await Get(client, "api/CCTTiposDeTransacciones/IncrementOperations");
@@ -93,7 +93,7 @@ namespace Tests
         public async Task AutomaticOperations_are_managed()
         {
             var (client, user) = await SignUp();
-            var idCliente = user.GetProperty("id").GetString();
+            var idCliente = "C-" + user.GetProperty("id").GetString();
             object Operation(int start, decimal value) => new { idCliente, cuenta = "12-01", codigoTipoTransaccion = 5, periodoInicial = start, periodoFinal = 12, fraccion = 1, valor = value };
             await Post(client, "api/CCTOperacionAutomaticas/Create", new { cctOperacionAutomatica = Operation(1, 100) });
             await Post(client, "api/CCTOperacionAutomaticas/Create", new { cctOperacionAutomatica = Operation(2, 150) });
@@ -102,6 +102,7 @@ namespace Tests
             Assert.Equal(2, (await Get(client, "api/CCTOperacionAutomaticas/List")).GetArrayLength());
             var details = await Get(client, $"api/CCTOperacionAutomaticas/Details?IdCliente={idCliente}&Cuenta=12-01&CodigoTipoTransaccion=5&PeriodoInicial=2");
             Assert.Equal(175, details.GetProperty("valor").GetDecimal());
+            Assert.Equal(user.GetProperty("id").GetString(), Factory.Db(db => db.CCTOperacionAutomatica.First(x => x.IdCliente == idCliente).UsuarioRegistro));
             await Post(client, "api/CCTOperacionAutomaticas/Delete", new { idCliente, cuenta = "12-01", codigoTipoTransaccion = 5, periodoInicial = 1 });
             Assert.Single((await Get(client, "api/CCTOperacionAutomaticas/List")).EnumerateArray());
         }

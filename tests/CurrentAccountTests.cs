@@ -88,7 +88,7 @@ namespace Tests
             await CommonTypes(client);
             var cliente = NewId();
             await Account(client, cliente, "41-01-2031", 41, 500);
-            await Account(client, cliente, "41-02-2031", 41, 300);
+            await Account(client, cliente, "41-02-2031", 41, 0);
             var zero = await client.PostAsJsonAsync("api/CCTCuentas/Create", new { cctCuenta = new { idCliente = cliente, cuenta = "41-03-2031", codigoTipoCuenta = 41, fechaApertura = "2031-01-10", saldoInicial = 1, saldoActual = 1, descripcion = "x", limiteDeCredito = 0, diasPlazo = 30 } });
             Assert.Equal(HttpStatusCode.BadRequest, zero.StatusCode);
 
@@ -166,6 +166,7 @@ namespace Tests
                 Assert.Equal(new[] { 10, 401 }, types.EnumerateArray().Select(x => x.GetProperty("id").GetInt32()).OrderBy(x => x));
                 Assert.Contains(types.EnumerateArray(), x => x.GetProperty("descripcion").GetString() == "CARGO CURSO");
             }
+            Assert.Equal("Curso no encontrado", await (await client.GetAsync("api/CCTTiposTransXTipoCtas/GetTransactionByTypeAccount?Account=0&Tipo=id")).Content.ReadAsStringAsync());
         }
 
         [Fact]

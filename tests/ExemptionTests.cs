@@ -84,6 +84,9 @@ namespace Tests
 
             var again = await s.Staff.PostAsJsonAsync("api/CCTExoneracion/Edit", Decision(rejected, -1));
             Assert.Contains("ya paso por el proceso", await again.Content.ReadAsStringAsync());
+            var overturn = await s.Staff.PostAsJsonAsync("api/CCTExoneracion/Edit", Decision(approved, -1));
+            Assert.Contains("ya paso por el proceso", await overturn.Content.ReadAsStringAsync());
+            Assert.Equal(HttpStatusCode.BadRequest, (await s.Staff.PostAsJsonAsync("api/CCTExoneracion/Apply", Decision(rejected, 1))).StatusCode);
             var approveRejected = await s.Staff.PostAsJsonAsync("api/CATExoneraciones/Approve", new { id = rejected, comment = "x" });
             Assert.Contains("ha sido rechazada", await approveRejected.Content.ReadAsStringAsync());
 
@@ -121,6 +124,11 @@ namespace Tests
             Assert.Equal((s.Accounts[1], 200m, $"{s.Code}-EX{id}", s.StaffId), (movement.Cuenta, movement.Valor, movement.NumeroTransaccion, movement.UsuarioRegistro));
             var applied = Factory.Db(db => db.CCTExoneraciones.Find(id));
             Assert.Equal((1, s.StaffId, true), (applied.Estado, applied.aprobado_por, applied.fecha_de_aprobacion != null));
+
+            Factory.Db(db => { db.CCTCuenta.Remove(db.CCTCuenta.Find(s.Student, s.Accounts[0])); return db.SaveChanges(); });
+            await Post(s.Staff, "api/CCTExoneracion/Create", Request(s, 0, 1, 25));
+            var noAccount = await s.Staff.PostAsJsonAsync("api/CCTExoneracion/Apply", Decision(Requested(s)[1], 1));
+            Assert.Equal("Cuenta no encontrada", await noAccount.Content.ReadAsStringAsync());
         }
 
         [Fact]

@@ -91,9 +91,9 @@ namespace Tests
             await Movement(client, cliente, "41-01-2031", 10, "P1", "2031-03-10T00:00:00", 120);
 
             var lines = (await Get(client, $"api/CCTMovimientos/DetailCCTMovimiento?IdCliente={cliente}&Cuenta=41-01-2031")).EnumerateArray().ToList();
-            Assert.Equal(new[] { 1, 10, 401 }, lines.Select(x => x.GetProperty("tipoTransaccion").GetInt32()));
-            Assert.Equal(new decimal[] { 300, 180, 280 }, lines.Select(x => x.GetProperty("saldoActual").GetDecimal()));
-            Assert.Equal("10/03/2031", lines[1].GetProperty("fecha").GetString());
+            Assert.Equal(new[] { 1, 401, 10 }, lines.Select(x => x.GetProperty("tipoTransaccion").GetInt32()));
+            Assert.Equal(new decimal[] { 300, 400, 280 }, lines.Select(x => x.GetProperty("saldoActual").GetDecimal()));
+            Assert.Equal("10/03/2031", lines[2].GetProperty("fecha").GetString());
             Assert.Empty((await Get(client, $"api/CCTMovimientos/DetailCCTMovimiento?IdCliente={cliente}&Cuenta=00")).EnumerateArray());
         }
 

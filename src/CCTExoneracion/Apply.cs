@@ -47,7 +47,7 @@ namespace Application.CCTExoneracion
 
                 CCTExoneraciones exoneracionEncontrada = await _context.CCTExoneraciones
                     .Where(x => x.Idcontrol == request.CCTExoneraciones.Idcontrol)
-                    .Where(x => x.Estado == request.CCTExoneraciones.Estado)
+                    .Where(x => x.Estado != 0)
                     .FirstOrDefaultAsync();
 
                 if (CCTExoneraciones == null)
@@ -64,6 +64,7 @@ namespace Application.CCTExoneracion
 
                 //Afecta la cuenta
                 var cuenta = await _context.CCTCuenta.Where(w => w.IdCliente == CCTExoneraciones.UserAlumnoId && w.Cuenta == CCTExoneraciones.CATEdiciones.CodigoCuenta).SingleOrDefaultAsync();
+                if (cuenta == null) return Result<Unit>.Failure("Cuenta no encontrada");
                 var abonoExoneracion = (double)(((double)CCTExoneraciones.porcentaje_de_solicitud / 100) * (double)cuenta.SaldoActual);
                 decimal nuevoSaldoDelAbono = (decimal)(cuenta.SaldoActual - (decimal)abonoExoneracion);
                 cuenta.SaldoActual = nuevoSaldoDelAbono;

@@ -63,7 +63,7 @@ namespace Application.CCTExoneracion
                 var exonerationResult = await _context.CCTExoneraciones.FindAsync(request.CCTExoneraciones.Idcontrol);
                 var ExonerationValidation = await _context.CCTExoneraciones
                                                 .Where(x => x.Idcontrol == request.CCTExoneraciones.Idcontrol)
-                                                .Where(x => x.Estado == request.CCTExoneraciones.Estado)
+                                                .Where(x => x.Estado != 0)
                                                 .FirstOrDefaultAsync();
 
 

@@ -38,7 +38,7 @@ namespace Application.CCTMovimientos
                 if (AccountData != null)
                 {
                     var TransactionData = await _context.CCTTiposDeTransaccion.FirstOrDefaultAsync(x => x.CodigoTipoTransaccion == request.CodigoTipoTransaccion, CancellationToken.None);
-                    var operationType = Convert.ToInt32(TransactionData.Operacion);
+                    var operationType = Convert.ToInt32(TransactionData?.Operacion);
                     //traer datos del movimiento
                     var MovementData = await _context.CCTMovimiento.FindAsync(new object[] { request.IdCliente,
                                     request.Cuenta,

@@ -55,7 +55,8 @@ namespace Application.CCTMovimientos
                     transaccion => transaccion.CodigoTipoTransaccion,
                     (movimientos, transaccion) => new { movimientos, transaccion })
                 .Where(x=> x.movimientos.IdCliente == request.IdCliente && x.movimientos.Cuenta == request.Cuenta)
-                .OrderBy(x => x.transaccion.CodigoTipoTransaccion)
+                .OrderBy(x => x.movimientos.Fecha)
+                .ThenBy(x => x.transaccion.CodigoTipoTransaccion)
                 .Select(h => new ResponseData{
                     Id = 0,
                     Fecha = h.movimientos.Fecha.ToString("dd/MM/yyyy"),

@@ -46,7 +46,7 @@ namespace Application.CCTMovimientos
                 {
                     //Resta el valor debido al cambio de estado del movimiento
                     var TransactionData = await _context.CCTTiposDeTransaccion.FindAsync(request.CCTMovimiento.CodigoTipoTransaccion);
-                    var Operation = Convert.ToInt32(TransactionData.Operacion);
+                    var Operation = Convert.ToInt32(TransactionData?.Operacion);
 
                     //Busca el movimiento
                     var MovementData = await _context.CCTMovimiento.FindAsync(request.CCTMovimiento.IdCliente,

@@ -36,7 +36,7 @@ namespace Application.CCTOperacionAutomaticas
 
             public async Task<Result<Unit>> Handle(Command request, CancellationToken cancellationToken)
             {
-                var creadoPor = await _context.Users.FirstOrDefaultAsync(x=>x.Id == request.CCTOperacionAutomatica.IdCliente);
+                var creadoPor = await _context.Users.FirstOrDefaultAsync(x=>x.UserName == _userAccessor.GetUsername());
                 request.CCTOperacionAutomatica.UsuarioRegistro = creadoPor.Id;
                 request.CCTOperacionAutomatica.FechaRegistro = DateTime.Now;
 

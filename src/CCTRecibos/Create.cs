@@ -111,7 +111,7 @@ namespace Application.CCTRecibos
                     return Result<CCTRecibo>.Failure("Ocurrio un error al hacer el cargo en su tarjeta. Error: " + responseTc?.Body?.ReplyMessage?.CcAuthReply?.AuthorizationCode);
                 }
 
-                _context.CCTRecibo.Add(
+                var nuevoRecibo = _context.CCTRecibo.Add(
                         new CCTRecibo
                         {
                             IdCliente = request.DtoCCTRecibos.IdCliente,
@@ -129,8 +129,8 @@ namespace Application.CCTRecibos
                 if (response <= 0) return Result<CCTRecibo>.Failure("Error al crear datos del tipo de cuenta");
 
 
-                var MaximoRecibo = await _context.CCTRecibo.MaxAsync(x => x.Id_Recibo);
-                var MiRecibo = await _context.CCTRecibo.Where(x => x.Id_Recibo == MaximoRecibo).FirstOrDefaultAsync();
+                var MaximoRecibo = nuevoRecibo.Entity.Id_Recibo;
+                var MiRecibo = nuevoRecibo.Entity;
                 //CREAMOS EL URL DEL QR
                 var data = System.IO.File.ReadAllBytes(helper.generateQRCode(string.Format("https://receipts.example/files/{0}/{1}/{2}.pdf", persona.DPI, request.DtoCCTRecibos.Cuenta, MaximoRecibo)));
 

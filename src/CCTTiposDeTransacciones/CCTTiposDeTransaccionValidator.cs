@@ -5,7 +5,7 @@ namespace Application.CCTTiposDeTransacciones
 {
     /// <summary>
     /// Each property below must be non-empty; for strings that rejects null, "" and whitespace, and
-    /// for value types the default (0, false) also fails.
+    /// for value types the default (0, false) also fails. Porcentaje and ValorFijo may be 0.
     /// </summary>
     public class CCTTiposDeTransaccionValidator : AbstractValidator<CCTTiposDeTransaccion>
     {
@@ -21,8 +21,8 @@ namespace Application.CCTTiposDeTransacciones
             RuleFor(x => x.Automatica).NotEmpty();
             RuleFor(x => x.DocumentoAmpara).NotEmpty();
             RuleFor(x => x.GeneraComision).NotEmpty();
-            RuleFor(x => x.Porcentaje).NotEmpty();
-            RuleFor(x => x.ValorFijo).NotEmpty();
+            RuleFor(x => x.Porcentaje).NotNull();
+            RuleFor(x => x.ValorFijo).NotNull();
             RuleFor(x => x.Operador).NotEmpty();
             RuleFor(x => x.tipoDoc).NotEmpty();
             RuleFor(x => x.ImprimeRecibo).NotEmpty();

@@ -56,6 +56,7 @@ namespace Application.CCTTiposTransXTipoCtas
                {
                      d1 = _context.CATCursos.Where(x => x.Id == Convert.ToInt32(request.Account)).FirstOrDefault();
                }
+               if (d1 == null) return Result<List<Response>>.Failure("Curso no encontrado");
 
                // Course codes that contain '-' are resolved by the helper. Otherwise the first two
                // characters must parse as the account type, so "12ABC" gives 12.
