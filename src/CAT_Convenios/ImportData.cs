@@ -257,6 +257,7 @@ namespace Application.CAT_Convenios
                         string userId = userQuery != null ? userQuery.Id : "none";
                         int edicionIdss = edicion != null ? edicion.Id : 0;
                         CATInscripciones userIns = await _context.CATInscripciones.FirstOrDefaultAsync(x => x.AppUserId == userId && x.CATEdicionesId == edicionIdss, cancellationToken);
+                        SGPersona helperPersona = await _context.SGPersona.FirstOrDefaultAsync(x => x.AppUserId == userId, cancellationToken);
 
                         if (edicion == null)
                         {
@@ -274,7 +275,7 @@ namespace Application.CAT_Convenios
                         {
                             response.Add(new ResponseDto { Information = $"Error: Usuario no encontrado en la fila {currentRow}" });
                         }
-                        else if (!await _context.SGPersona.AnyAsync(x => x.AppUserId == userQuery.Id, cancellationToken))
+                        else if (helperPersona == null)
                         {
                             response.Add(new ResponseDto { Information = $"Error: Persona no encontrada en la fila {currentRow}" });
                         }
@@ -339,7 +340,6 @@ namespace Application.CAT_Convenios
                             inscripciones++;
 
                             //Asignación o creación de cuenta si no existe 
-                            SGPersona helperPersona = await _context.SGPersona.FirstOrDefaultAsync(x => x.AppUserId == userQuery.Id, cancellationToken);
                             string helperCode = await _moodle.searchUserByDpi(helperPersona.DPI);
                             if (_toolBox.getIdUser(helperCode) > 0)
                             {
