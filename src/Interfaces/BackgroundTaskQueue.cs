@@ -39,9 +39,7 @@ namespace Application.Interfaces
     /// </summary>
     public async ValueTask<Func<CancellationToken, ValueTask>> DequeueAsync(CancellationToken cancellationToken)
     {
-      var workItem = await _queue.Reader.ReadAsync(cancellationToken);
-
-      return workItem;
+      return await _queue.Reader.ReadAsync(cancellationToken);
     }
   }
 }
