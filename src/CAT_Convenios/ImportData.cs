@@ -251,12 +251,10 @@ namespace Application.CAT_Convenios
                         AppUser userQuery = await _context.Users.FirstOrDefaultAsync(x => x.UserName == userName, cancellationToken);
                         int edicionId = edicion != null ? edicion.Id : 0;
                         CATConvenios convenio = await _context.CATConvenios.Include(x => x.MELRATRAEntidad).FirstOrDefaultAsync(x => x.CATEdicionesId == edicionId && x.CodigoInstitucional == codigoInstitucional, cancellationToken);
-                        int edicionIds = edicion != null ? edicion.Id : 0;
-                        CCTPlanCuotas cuota = await _context.CCTPlanCuotas.FirstOrDefaultAsync(x => x.CATEdicionesId == edicionIds, cancellationToken);
+                        CCTPlanCuotas cuota = await _context.CCTPlanCuotas.FirstOrDefaultAsync(x => x.CATEdicionesId == edicionId, cancellationToken);
 
                         string userId = userQuery != null ? userQuery.Id : "none";
-                        int edicionIdss = edicion != null ? edicion.Id : 0;
-                        CATInscripciones userIns = await _context.CATInscripciones.FirstOrDefaultAsync(x => x.AppUserId == userId && x.CATEdicionesId == edicionIdss, cancellationToken);
+                        CATInscripciones userIns = await _context.CATInscripciones.FirstOrDefaultAsync(x => x.AppUserId == userId && x.CATEdicionesId == edicionId, cancellationToken);
                         SGPersona helperPersona = await _context.SGPersona.FirstOrDefaultAsync(x => x.AppUserId == userId, cancellationToken);
 
                         if (edicion == null)
