@@ -58,7 +58,7 @@ namespace Application.CAT_Convenios
                                 // Movement type 10 records the payment against the institutional
                                 // account, keyed by the agreement's institutional code.
                                 operaciones.CreateMovement(Convenio.MELRATRAEntidadIdEntidad, Convenio.CodigoInstitucional, 10, request.StatusRequest.Monto, Guid.NewGuid().ToString(), request.StatusRequest.N63A, 1);
-                                    Account.SaldoActual -= Convert.ToDecimal(request.StatusRequest.Monto);
+                                    Account.SaldoActual -= request.StatusRequest.Monto;
                                     Account.FechaUltimoMovimiento = DateTime.Now;
 
                                     CCTCUR cta = new CCTCUR
