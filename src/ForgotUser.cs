@@ -38,14 +38,14 @@ namespace Application
             }
             public async Task<Core.Response<Unit>> Handle(Command request, CancellationToken cancellationToken)
             {
-                var user =  await _context.SGPersona.Where(w=>w.DPI == request.CUI).SingleOrDefaultAsync();
-                if(user != null){
-                    AppUser _u = await _context.User.Where(w=>w.Id == user.AppUserId).FirstOrDefaultAsync();
+                var persona =  await _context.SGPersona.Where(w=>w.DPI == request.CUI).SingleOrDefaultAsync();
+                if(persona != null){
+                    AppUser user = await _context.User.Where(w=>w.Id == persona.AppUserId).FirstOrDefaultAsync();
                     // The user's data and a password reset token go to the user's own email, not to the caller.
                     string body = System.IO.File.ReadAllText(System.IO.Path.Combine(_env.ContentRootPath + "/Mailing/forgotUser.htm"));
-                    string message = body.Replace("[NAME]", _u.DisplayName ?? "").Replace("[USER]", _u.UserName).Replace("[EMAIL]", _u.Email)
-                        .Replace("[TOKEN]", await _userManager.GeneratePasswordResetTokenAsync(_u));
-                    await _mailService.SendEmailAsync(_u.Email, "Recuperacion de usuario", message);
+                    string message = body.Replace("[NAME]", user.DisplayName ?? "").Replace("[USER]", user.UserName).Replace("[EMAIL]", user.Email)
+                        .Replace("[TOKEN]", await _userManager.GeneratePasswordResetTokenAsync(user));
+                    await _mailService.SendEmailAsync(user.Email, "Recuperacion de usuario", message);
                     return Core.Response<Unit>.Ok(Unit.Value, "Se enviaron los datos de su usuario a su correo electronico.");
                 }else
                     return Core.Response<Unit>.Fail(Unit.Value, "El usuario no existe o no ha creado su perfil.");
