@@ -40,15 +40,15 @@ namespace Application.Roles
                 List<IdentityRole> roles;
 
                 roles = await _context.Roles.ToListAsync();
-                List <Roles> roles1 = new List<Roles>();
+                List <Roles> response = new List<Roles>();
                 // Copies each entity into the flat type so that no other Identity role fields are
                 // returned.
                 foreach (IdentityRole item in roles)
                 {
-                    roles1.Add(new Roles() { Id = item.Id, Name = item.Name });
+                    response.Add(new Roles() { Id = item.Id, Name = item.Name });
                 }
 
-                return Result<List<Roles>>.Success(roles1);
+                return Result<List<Roles>>.Success(response);
             }
         }
     }
