@@ -53,9 +53,9 @@ namespace Application.Roles
                 }
                 // The role is read back by name because the success message carries its generated
                 // Id.
-                IdentityRole role =  await _context.Roles.Where(x => x.Name == request.RolName).FirstOrDefaultAsync() ?? null;
+                IdentityRole role =  await _context.Roles.Where(x => x.Name == request.RolName).FirstOrDefaultAsync();
                 
-                return Response<Unit>.Ok(new Unit(), role.Id.ToString());
+                return Response<Unit>.Ok(new Unit(), role.Id);
             }
         }
     }
