@@ -40,21 +40,19 @@ namespace Application.Roles
             }
             public async Task<Response<Unit>> Handle(Command request, CancellationToken cancellationToken)
             {
-                AppUser user = await _context.User.FindAsync(request.UserId) ?? null!;
+                AppUser user = await _context.User.FindAsync(request.UserId);
 
                 if (user == null)
                 {
                     return Response<Unit>.Fail(new Unit(), "Usuario no encontrado");
                 }
 
-                IdentityRole roles = await _context.Roles.Where(x => x.Id == request.RoleId).FirstOrDefaultAsync()?? null!;
+                IdentityRole role = await _context.Roles.Where(x => x.Id == request.RoleId).FirstOrDefaultAsync();
 
-                if (roles == null)
+                if (role == null)
                 {
                     return Response<Unit>.Fail(new Unit(), "Rol no encontrado");
                 }
-
-                RoleStore <IdentityRole> store = new RoleStore<IdentityRole>(_context);
 
                 // A user may hold a given role once; a repeated request fails here before anything
                 // is written.
@@ -67,8 +65,8 @@ namespace Application.Roles
 
                     _context.UserRoles.Add(new IdentityUserRole<string>
                     {
-                        RoleId = roles.Id.ToString(),
-                        UserId = user.Id.ToString()
+                        RoleId = role.Id,
+                        UserId = user.Id
                     });
                     // The role link is saved before the entity row, so if the entity save throws,
                     // the role stays assigned without an entity.
@@ -76,7 +74,7 @@ namespace Application.Roles
 
                     // An empty Entidad, or any role other than "pinstitucional", adds no
                     // EntityByRole row; the comparison is exact and case-sensitive.
-                    if(!string.IsNullOrEmpty(request.Entidad) && roles.Name == "pinstitucional")
+                    if(!string.IsNullOrEmpty(request.Entidad) && role.Name == "pinstitucional")
                     {
                         await _context.EntityByRole.AddAsync(new EntityByRole()
                         {
