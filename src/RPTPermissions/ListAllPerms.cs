@@ -37,15 +37,15 @@ namespace Application.RPTPermissions
         /// </summary>
         public async Task<Result<List<ListPermissionsClassDto>>> Handle(Command request, CancellationToken cancellationToken)
         {
-            var Response = new List<ListPermissionsClassDto>();
+            var response = new List<ListPermissionsClassDto>();
 
             // Reads RPTPermissions, which is not the RPTPerms or RPTPermsRoles set used by the
             // other handlers here.
-            var Query = await _context.RPTPermissions.ToListAsync();
+            var rows = await _context.RPTPermissions.ToListAsync();
 
-            foreach (var item in Query)
+            foreach (var item in rows)
             {
-                Response.Add(new ListPermissionsClassDto()
+                response.Add(new ListPermissionsClassDto()
                                {
                                 id = item.Id,
                                 RolId = item.RoleId,
@@ -56,7 +56,7 @@ namespace Application.RPTPermissions
             }
             
 
-            return Result<List<ListPermissionsClassDto>>.Success(Response);
+            return Result<List<ListPermissionsClassDto>>.Success(response);
         }
         }
 

@@ -39,16 +39,16 @@ namespace Application.RPTPermissions
         /// </summary>
         public async Task<Result<List<ListPermissionsClassDto>>> Handle(Command request, CancellationToken cancellationToken)
         {
-            var Response = new List<ListPermissionsClassDto>();
+            var response = new List<ListPermissionsClassDto>();
 
             // The Include loads the related permission so that item.RPTPerms.Nombre can be read;
             // an unknown role gives an empty list, not a failure.
-            var Query = await _context.RPTPermsRoles.Where(x => x.RoleId == request.RoleId).Include(x => x.RPTPerms).ToListAsync();
+            var rows = await _context.RPTPermsRoles.Where(x => x.RoleId == request.RoleId).Include(x => x.RPTPerms).ToListAsync();
 
-            foreach (var item in Query)
+            foreach (var item in rows)
             {
                 // id here is the id of the role assignment row, not the permission id.
-                Response.Add(new ListPermissionsClassDto()
+                response.Add(new ListPermissionsClassDto()
                                {
                                 id = item.Id,
                                 RolId = item.RoleId,
@@ -59,7 +59,7 @@ namespace Application.RPTPermissions
             }
             
 
-            return Result<List<ListPermissionsClassDto>>.Success(Response);
+            return Result<List<ListPermissionsClassDto>>.Success(response);
         }
         }
 
