@@ -21,11 +21,11 @@ namespace Application
             _filePath = filePath;
         }
         public async Task SaveFilesAsync(List<CATConveniosFilesDTO> files, string entity_type, int Id){
-            var _filePathName = System.IO.Path.Combine(_env.WebRootPath, _filePath,  entity_type);
+            var directoryPath = System.IO.Path.Combine(_env.WebRootPath, _filePath,  entity_type);
 
-            if (!System.IO.Directory.Exists(_filePathName))
+            if (!System.IO.Directory.Exists(directoryPath))
             {
-                System.IO.Directory.CreateDirectory(_filePathName);
+                System.IO.Directory.CreateDirectory(directoryPath);
             }
 
             foreach (var file in files){
@@ -33,7 +33,7 @@ namespace Application
                 string extension = System.IO.Path.GetExtension(file.File.FileName);
                 // A page, an SVG image or a script under the web root would be served to run in the browser: it is kept as a download.
                 if (new[] { ".htm", ".html", ".shtml", ".xht", ".xhtml", ".svg", ".svgz", ".xml", ".xsl", ".xslt", ".js", ".mjs" }.Contains(extension.ToLowerInvariant())) extension = ".bin";
-                string path = $"{_filePathName}/{fileId}{extension}";
+                string path = $"{directoryPath}/{fileId}{extension}";
 
                 using var fileStream = new System.IO.FileStream(path, System.IO.FileMode.Create);
                 await file.File.CopyToAsync(fileStream);
