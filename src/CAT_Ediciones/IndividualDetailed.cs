@@ -28,11 +28,11 @@ namespace Application.CAT_Ediciones
             public async Task<Result<List<Response>>> Handle(Query request, CancellationToken cancellationToken)
             {
                 List<Response> response = new List<Response>();
-                var catAuthFlow = await _context.CATEdiciones.Where(x => x.CodigoCuenta == request.CodigoCuenta).ToListAsync();
-                if(catAuthFlow.Count() == 0){
+                var ediciones = await _context.CATEdiciones.Where(x => x.CodigoCuenta == request.CodigoCuenta).ToListAsync();
+                if(ediciones.Count() == 0){
                     return Result<List<Response>>.Failure("Edicion no encontrada");
                 }
-                foreach(var edicion in catAuthFlow){
+                foreach(var edicion in ediciones){
                     response.Add(new Response
                     {
                         Id = edicion.Id,

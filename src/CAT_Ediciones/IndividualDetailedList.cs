@@ -31,8 +31,8 @@ namespace Application.CAT_Ediciones
             {
                 ToolBoxHelper helper = new ToolBoxHelper();
                 List<Response> response = new List<Response>();
-                var catAuthFlow = await _context.CATEdiciones.Where(x => x.Year == helper.todayDate().Year).ToListAsync();
-                foreach (var edicion in catAuthFlow)
+                var ediciones = await _context.CATEdiciones.Where(x => x.Year == helper.todayDate().Year).ToListAsync();
+                foreach (var edicion in ediciones)
                 {
                     response.Add(new Response
                     {

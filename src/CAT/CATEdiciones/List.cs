@@ -49,11 +49,11 @@ namespace Application.CAT.CATEdiciones
             public async Task<Result<List<Response>>> Handle(Query request, CancellationToken cancellationToken)
             {
                 List<Response> response = new List<Response>();
-                var catAuthFlow = await _context.CATEdiciones.Where(x => x.CATCursosId == request.CATCursosId).Include(x => x.CATCursos).ToListAsync();
-                if(catAuthFlow.Count() == 0){
+                var ediciones = await _context.CATEdiciones.Where(x => x.CATCursosId == request.CATCursosId).Include(x => x.CATCursos).ToListAsync();
+                if(ediciones.Count() == 0){
                     return Result<List<Response>>.Failure("Edicion no encontrada");
                 }
-                foreach(var p in catAuthFlow){
+                foreach(var p in ediciones){
                     response.Add(new Response
                         {
                             Id = p.Id,
