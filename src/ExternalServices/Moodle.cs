@@ -212,9 +212,9 @@ namespace Application.ExternalServices
             {
                 // The course name is escaped once and used as full name, short name and summary,
                 // so the short name must be unique in Moodle for the call to succeed.
-                var dpiCodificado = System.Web.HttpUtility.UrlEncode(courseName);
+                var nombreCodificado = System.Web.HttpUtility.UrlEncode(courseName);
                 // Enviado solicitud POST.
-                var request_url = AppSettings.Current.SiteUrl + "/webservice/rest/server.php" + $"?wstoken={AppSettings.Current.TokenMoodle}&wsfunction=core_course_create_courses&courses[0][fullname]="+ dpiCodificado + $"&courses[0][categoryid]={categoryId}&courses[0][shortname]=" + dpiCodificado + "&courses[0][summary]="+dpiCodificado+"&moodlewsrestformat=json";
+                var request_url = AppSettings.Current.SiteUrl + "/webservice/rest/server.php" + $"?wstoken={AppSettings.Current.TokenMoodle}&wsfunction=core_course_create_courses&courses[0][fullname]="+ nombreCodificado + $"&courses[0][categoryid]={categoryId}&courses[0][shortname]=" + nombreCodificado + "&courses[0][summary]="+nombreCodificado+"&moodlewsrestformat=json";
 
                 var values = new List<KeyValuePair<string, string>>
 
