@@ -190,19 +190,19 @@ namespace Application.CATCurso
                             leftCellFooter.SetHorizontalAlignment(HorizontalAlignment.LEFT);
                             leftCellFooter.SetBorder(iText.Layout.Borders.Border.NO_BORDER);
 
-                            Cell citasCell11 = new Cell();
-                            citasCell11.Add(new Paragraph("Emitido el " + FechaDeEmision.ToString()));
-                            citasCell11.SetHorizontalAlignment(HorizontalAlignment.CENTER);
-                            citasCell11.SetBorder(iText.Layout.Borders.Border.NO_BORDER);
+                            Cell centerCellFooter = new Cell();
+                            centerCellFooter.Add(new Paragraph("Emitido el " + FechaDeEmision.ToString()));
+                            centerCellFooter.SetHorizontalAlignment(HorizontalAlignment.CENTER);
+                            centerCellFooter.SetBorder(iText.Layout.Borders.Border.NO_BORDER);
 
-                            Cell citasCell12 = new Cell();
-                            citasCell12.Add(new Paragraph("________________________\n Catedrático: " + firstName + " " + lastName).SetHorizontalAlignment(HorizontalAlignment.CENTER));
-                            citasCell12.SetHorizontalAlignment(HorizontalAlignment.CENTER);
-                            citasCell12.SetBorder(iText.Layout.Borders.Border.NO_BORDER);
+                            Cell rightCellFooter = new Cell();
+                            rightCellFooter.Add(new Paragraph("________________________\n Catedrático: " + firstName + " " + lastName).SetHorizontalAlignment(HorizontalAlignment.CENTER));
+                            rightCellFooter.SetHorizontalAlignment(HorizontalAlignment.CENTER);
+                            rightCellFooter.SetBorder(iText.Layout.Borders.Border.NO_BORDER);
 
                             tableFooter.AddCell(leftCellFooter);
-                            tableFooter.AddCell(citasCell11);
-                            tableFooter.AddCell(citasCell12);
+                            tableFooter.AddCell(centerCellFooter);
+                            tableFooter.AddCell(rightCellFooter);
 
                             doc.Add(tableFooter);
                         }
