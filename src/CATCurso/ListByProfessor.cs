@@ -61,11 +61,10 @@ namespace Application.CATCurso
 
                 currentClasses.ForEach(x =>
                 {
-                    CourseProfessorDto course = x;
                     // Every edition of the course is attached, not only the current one; sorting
                     // by Current puts active editions first, and order among the rest is not
                     // defined.
-                    course.Ediciones = _context.CATEdiciones
+                    x.Ediciones = _context.CATEdiciones
                     .Where(w => w.CATCursosId == x.Id)
                     .Select(s => new EdicionesCurso
                     {
