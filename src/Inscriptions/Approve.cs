@@ -188,7 +188,7 @@ namespace Application.Inscriptions
                     var cuentaNueva = new CCTCuenta
                     {
                         IdCliente = inscription.AppUserId,
-                        Cuenta = Convert.ToString(inscription.CATEdiciones.CodigoCuenta),
+                        Cuenta = inscription.CATEdiciones.CodigoCuenta,
                         CodigoTipoCuenta = Convert.ToInt32(course.CodigoCurso.Substring(0, 2)),
                         FechaApertura = now,
                         SaldoInicial = montoInscripcion,
@@ -204,7 +204,7 @@ namespace Application.Inscriptions
                     var operacionesService = new SetOperaciones(_context, _userAccessor);
                     // Records the registration charge with the same amount as the opening balance,
                     // so the two stay equal.
-                    operacionesService.CreateMovement(inscription.AppUserId, cuentaNueva.Cuenta, 1, montoInscripcion, Convert.ToString(course.CodigoCurso), 0, 0);
+                    operacionesService.CreateMovement(inscription.AppUserId, cuentaNueva.Cuenta, 1, montoInscripcion, course.CodigoCurso, 0, 0);
 
                     //comienza integracion y matriculacion a Moodle
 
