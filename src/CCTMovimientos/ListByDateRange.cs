@@ -322,7 +322,7 @@ namespace Application.CCTMovimientos
                 }
 
 
-                List<Res> test4 = new List<Res>();
+                List<Res> cuentas = new List<Res>();
 
 
                 foreach (var a in descCuentas.DistinctBy(x => x.Descripcion))
@@ -339,13 +339,13 @@ namespace Application.CCTMovimientos
                         {
                             var filter = c.Descripcion;
                             var data_copy = TransaccionCuenta;
-                            var filteredAnimals = data_copy.Where( x => x.Tipo.Contains(filter) ).ToList();
-                            test4.Add(
+                            var filteredTransactions = data_copy.Where( x => x.Tipo.Contains(filter) ).ToList();
+                            cuentas.Add(
                                 new Res {
                                     Tipo = a.Descripcion,
                                     Total = Decimal.Parse(a.Valor.ToString()),
-                                    TotalCargos = Decimal.Parse(filteredAnimals.Sum(x => x.Total).ToString()),
-                                    TotalAbonos = Decimal.Parse(filteredAnimals.Sum(x => x.TotalCargos).ToString()),
+                                    TotalCargos = Decimal.Parse(filteredTransactions.Sum(x => x.Total).ToString()),
+                                    TotalAbonos = Decimal.Parse(filteredTransactions.Sum(x => x.TotalCargos).ToString()),
                                     Transacciones = data_copy.Where(x => x.Tipo.Contains(filter)).ToList()
                                 }
                             );
@@ -353,13 +353,13 @@ namespace Application.CCTMovimientos
                         }
                     }
                 }
-                if (test4.Count>0) {
+                if (cuentas.Count>0) {
                     datos.Add(
                         new ResponseData
                         {   
                             FechaInicial = (request._Form?.FechaInicial ?? "") != "" ? string.Format("{0:dd/MM/yyyy}", DateTime.ParseExact(request._Form.FechaInicial, "dd/MM/yyyy",null)) : string.Format("{0:dd/MM/yyyy}", descMovimientos.Min(x => x.Fecha)),
                             FechaFinal = (request._Form?.FechaFinal ?? "") != "" ? string.Format("{0:dd/MM/yyyy}", DateTime.ParseExact(request._Form.FechaFinal, "dd/MM/yyyy",null)) : string.Format("{0:dd/MM/yyyy}", descMovimientos.Max(x => x.Fecha)),
-                            Cuentas = test4
+                            Cuentas = cuentas
                         }
                     );
                     return Result<List<ResponseData>>.Success(datos);
