@@ -302,12 +302,12 @@ namespace Application.CCTMovimientos
                     tmpTotal = 0;
                     foreach (var v2 in tmpMov) {
                         if (String.Equals(v1.Descripcion, v2.Descripcion) == true) {
-                            totalValue.Add(Decimal.Parse(v2.Valor.ToString()));
+                            totalValue.Add(v2.Valor);
                             Descripcion.Add(v2.Descripcion);
-                            tmpTotal = tmpTotal + Decimal.Parse(v2.Valor.ToString());
+                            tmpTotal = tmpTotal + v2.Valor;
                         }
                         if (v2.CodigoTipoTransaccion == 1) {
-                            tmpTotal1 = Decimal.Parse(v2.Valor.ToString());
+                            tmpTotal1 = v2.Valor;
                         }
                     }
                     
@@ -338,15 +338,14 @@ namespace Application.CCTMovimientos
                         if (a.Descripcion == c.Descripcion)
                         {
                             var filter = c.Descripcion;
-                            var data_copy = TransaccionCuenta;
-                            var filteredTransactions = data_copy.Where( x => x.Tipo.Contains(filter) ).ToList();
+                            var filteredTransactions = TransaccionCuenta.Where( x => x.Tipo.Contains(filter) ).ToList();
                             cuentas.Add(
                                 new Res {
                                     Tipo = a.Descripcion,
-                                    Total = Decimal.Parse(a.Valor.ToString()),
-                                    TotalCargos = Decimal.Parse(filteredTransactions.Sum(x => x.Total).ToString()),
-                                    TotalAbonos = Decimal.Parse(filteredTransactions.Sum(x => x.TotalCargos).ToString()),
-                                    Transacciones = data_copy.Where(x => x.Tipo.Contains(filter)).ToList()
+                                    Total = a.Valor,
+                                    TotalCargos = filteredTransactions.Sum(x => x.Total),
+                                    TotalAbonos = filteredTransactions.Sum(x => x.TotalCargos),
+                                    Transacciones = TransaccionCuenta.Where(x => x.Tipo.Contains(filter)).ToList()
                                 }
                             );
                             break;
