@@ -73,7 +73,6 @@ namespace Application.CCTMovimientos
                     return Response<Unit>.Fail(Unit.Value, "Cuenta no encontrada");
                 }
 
-                request.CCTMovimiento.Fecha = request.CCTMovimiento.Fecha;
                 request.CCTMovimiento.UsuarioRegistro = user.Id;
                 request.CCTMovimiento.FechaRegistro = today;
                 request.CCTMovimiento.FechaAnulado = null;

@@ -83,7 +83,6 @@ namespace Application.CCTMovimientos
                     });
 
                 }
-                parts.ToList();
                 return Result<List<ResponseData>>.Success(parts);
             }
         }
