@@ -32,23 +32,23 @@ namespace Application.CCTVouchers
             /// </summary>
             public async Task<Result<CCTVoucher>> Handle(Query request, CancellationToken cancellationToken)
             {
-                var Person = await _context.CCTVoucher
+                var voucher = await _context.CCTVoucher
                     .Where(x => x.Id == request.Id)
                     .FirstOrDefaultAsync();
 
-                if (Person == null)
+                if (voucher == null)
                     return Result<CCTVoucher>.Failure("Recibo no encontrado");
 
                 // Returns a fresh copy holding only these fields, not the tracked entity.
                 return Result<CCTVoucher>.Success(
                     new CCTVoucher
                     {
-                        Id = Person.Id,
-                        IdCliente = Person.IdCliente,
-                        Cuenta = Person.Cuenta,
-                        FechaEmision = Person.FechaEmision,
-                        Monto = Person.Monto,
-                        Estado = Person.Estado
+                        Id = voucher.Id,
+                        IdCliente = voucher.IdCliente,
+                        Cuenta = voucher.Cuenta,
+                        FechaEmision = voucher.FechaEmision,
+                        Monto = voucher.Monto,
+                        Estado = voucher.Estado
                     });
             }
         }
