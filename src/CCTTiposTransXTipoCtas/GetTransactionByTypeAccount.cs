@@ -45,32 +45,32 @@ namespace Application.CCTTiposTransXTipoCtas
                var toolBoxHelper = new ToolBoxHelper();
                int account = 0;
 
-               var d1 = new CATCursos();
+               var curso = new CATCursos();
                // With "codigo", Account must equal the first two characters of CodigoCurso. Any
                // other Tipo treats Account as a numeric course Id.
                if (request.Tipo == "codigo")
                {
-                     d1 = _context.CATCursos.Where(x => x.CodigoCurso.Substring(0, 2) == request.Account).FirstOrDefault();
+                     curso = _context.CATCursos.Where(x => x.CodigoCurso.Substring(0, 2) == request.Account).FirstOrDefault();
                }
                else
                {
-                     d1 = _context.CATCursos.Where(x => x.Id == Convert.ToInt32(request.Account)).FirstOrDefault();
+                     curso = _context.CATCursos.Where(x => x.Id == Convert.ToInt32(request.Account)).FirstOrDefault();
                }
-               if (d1 == null) return Result<List<Response>>.Failure("Curso no encontrado");
+               if (curso == null) return Result<List<Response>>.Failure("Curso no encontrado");
 
                // Course codes that contain '-' are resolved by the helper. Otherwise the first two
                // characters must parse as the account type, so "12ABC" gives 12.
-               if (d1.CodigoCurso.Contains('-'))
+               if (curso.CodigoCurso.Contains('-'))
                {
-                   account = toolBoxHelper.getAccountByCode(d1.CodigoCurso);
+                   account = toolBoxHelper.getAccountByCode(curso.CodigoCurso);
                }
                else
                {
-                   account = int.Parse(d1.CodigoCurso.Substring(0, 2));
+                   account = int.Parse(curso.CodigoCurso.Substring(0, 2));
                }
            
                
-                var listReceipts = new List<Response>();
+                var listTransactions = new List<Response>();
                 // Joins the allowed pairs to the transaction types to get each description. No
                 // match gives an empty list.
                 var query = from transaccionesxcuenta in _context.CCTTiposTransXTipoCta
@@ -86,7 +86,7 @@ namespace Application.CCTTiposTransXTipoCtas
 
                 foreach (var cta in movTemporal)
                 {
-                    listReceipts.Add(
+                    listTransactions.Add(
                                 new Response
                                 {
                                     Id = cta.Id,
@@ -94,7 +94,7 @@ namespace Application.CCTTiposTransXTipoCtas
                                 }
                             );
                 }
-                return Result<List<Response>>.Success(listReceipts);
+                return Result<List<Response>>.Success(listTransactions);
             }
         }
     }
