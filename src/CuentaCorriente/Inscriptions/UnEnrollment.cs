@@ -113,7 +113,7 @@ namespace Application.CuentaCorriente.Inscriptions
                 if(userid > 0){
                     // The course id passed here is the same value used as the edition id, so both
                     // systems must share that identifier.
-                    string raw_unenroll = await _moodle.unEnrollStudentToCourse("5", userid.ToString(), request.Suscription.CodigoCursoId.ToString());
+                    await _moodle.unEnrollStudentToCourse("5", userid.ToString(), request.Suscription.CodigoCursoId.ToString());
                 }else{
                     return Response<MediatR.Unit>.Fail(Unit.Value, JsonSerializer.Serialize(new{response = 504, error = "El usuario debe desmatricularse de manera manual en Moodle."}));
                 }
