@@ -40,8 +40,7 @@ namespace Application.CCTPlanCuota
                 // If the user name matches no row, user is null and reading user.Id throws.
                 var user = await _context.Users.FirstOrDefaultAsync(x => x.UserName == _userAccessor.GetUsername());
                 // Local server time is used, not UTC.
-                var localizacioFecha = DateTime.Now;
-                request.CCTPlanCuotas.FechaRegistro= localizacioFecha;
+                request.CCTPlanCuotas.FechaRegistro= DateTime.Now;
                 request.CCTPlanCuotas.UsarioRegistra = user.Id;
 
                 var CCTPlanCuota = new   Domain.CCTPlanCuotas

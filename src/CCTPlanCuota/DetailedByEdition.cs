@@ -37,7 +37,6 @@ namespace Application.CCTPlanCuota
             public async Task<Result<List<DetaildDues>>> Handle(Query request, CancellationToken cancellationToken)
             {
                 List<DetaildDues> response = new List<DetaildDues>();
-                var dbQuery = new SetQuerys(_content);
                 
                 // When several plans share the edition and code, only the first one returned is
                 // used.
