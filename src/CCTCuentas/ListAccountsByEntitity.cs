@@ -30,19 +30,19 @@ namespace Application.CCTCuentas
                 // Only accounts whose current balance is strictly above zero are kept, so zero and
                 // negative balances never appear. A null Id matches no rows here rather than all
                 // of them.
-                IQueryable<CCTCuenta> Activity = _context.CCTCuenta
+                IQueryable<CCTCuenta> cuentas = _context.CCTCuenta
                     .Where(x => x.IdCliente == request.Id && x.SaldoActual > 0);
 
                 // The account filter is optional: null or empty Account leaves the query scoped to
                 // the whole client, and otherwise narrows it to one exact account.
                 if (!string.IsNullOrEmpty(request.Account))
                 {
-                    Activity = Activity.Where(x => x.Cuenta == request.Account);
+                    cuentas = cuentas.Where(x => x.Cuenta == request.Account);
                 }
 
                 // The query runs only here, after both filters are composed, so the database sees
                 // a single combined WHERE.
-                var ListResult = await Activity.ToListAsync(cancellationToken);
+                var ListResult = await cuentas.ToListAsync(cancellationToken);
 
                 return Result<List<CCTCuenta>>.Success(
                     ListResult
