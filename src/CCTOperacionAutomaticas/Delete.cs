@@ -29,11 +29,11 @@ namespace Application.CCTOperacionAutomaticas
 
             public async Task<Result<Unit>> Handle(Command request, CancellationToken cancellationToken)
             {
-                CCTOperacionAutomatica lista = await _context.CCTOperacionAutomatica.FindAsync(request.IdCliente,request.Cuenta,request.CodigoTipoTransaccion,request.PeriodoInicial);
+                CCTOperacionAutomatica operacion = await _context.CCTOperacionAutomatica.FindAsync(request.IdCliente,request.Cuenta,request.CodigoTipoTransaccion,request.PeriodoInicial);
 
-                if (lista == null) return null;
+                if (operacion == null) return null;
 
-                _context.Remove(lista);
+                _context.Remove(operacion);
 
                 var result = await _context.SaveChangesAsync() > 0;
 
