@@ -302,12 +302,12 @@ namespace Application.CCTMovimientos
                     tmpTotal = 0;
                     foreach (var v2 in tmpMov) {
                         if (String.Equals(v1.Descripcion, v2.Descripcion) == true) {
-                            totalValue.Add(Decimal.Parse(v2.Valor.ToString()));
+                            totalValue.Add(v2.Valor);
                             Descripcion.Add(v2.Descripcion);
-                            tmpTotal = tmpTotal + Decimal.Parse(v2.Valor.ToString());
+                            tmpTotal = tmpTotal + v2.Valor;
                         }
                         if (v2.CodigoTipoTransaccion == 1) {
-                            tmpTotal1 = Decimal.Parse(v2.Valor.ToString());
+                            tmpTotal1 = v2.Valor;
                         }
                     }
                     
@@ -322,7 +322,7 @@ namespace Application.CCTMovimientos
                 }
 
 
-                List<Res> test4 = new List<Res>();
+                List<Res> cuentas = new List<Res>();
 
 
                 foreach (var a in descCuentas.DistinctBy(x => x.Descripcion))
@@ -338,28 +338,27 @@ namespace Application.CCTMovimientos
                         if (a.Descripcion == c.Descripcion)
                         {
                             var filter = c.Descripcion;
-                            var data_copy = TransaccionCuenta;
-                            var filteredAnimals = data_copy.Where( x => x.Tipo.Contains(filter) ).ToList();
-                            test4.Add(
+                            var filteredTransactions = TransaccionCuenta.Where( x => x.Tipo.Contains(filter) ).ToList();
+                            cuentas.Add(
                                 new Res {
                                     Tipo = a.Descripcion,
-                                    Total = Decimal.Parse(a.Valor.ToString()),
-                                    TotalCargos = Decimal.Parse(filteredAnimals.Sum(x => x.Total).ToString()),
-                                    TotalAbonos = Decimal.Parse(filteredAnimals.Sum(x => x.TotalCargos).ToString()),
-                                    Transacciones = data_copy.Where(x => x.Tipo.Contains(filter)).ToList()
+                                    Total = a.Valor,
+                                    TotalCargos = filteredTransactions.Sum(x => x.Total),
+                                    TotalAbonos = filteredTransactions.Sum(x => x.TotalCargos),
+                                    Transacciones = TransaccionCuenta.Where(x => x.Tipo.Contains(filter)).ToList()
                                 }
                             );
                             break;
                         }
                     }
                 }
-                if (test4.Count>0) {
+                if (cuentas.Count>0) {
                     datos.Add(
                         new ResponseData
                         {   
                             FechaInicial = (request._Form?.FechaInicial ?? "") != "" ? string.Format("{0:dd/MM/yyyy}", DateTime.ParseExact(request._Form.FechaInicial, "dd/MM/yyyy",null)) : string.Format("{0:dd/MM/yyyy}", descMovimientos.Min(x => x.Fecha)),
                             FechaFinal = (request._Form?.FechaFinal ?? "") != "" ? string.Format("{0:dd/MM/yyyy}", DateTime.ParseExact(request._Form.FechaFinal, "dd/MM/yyyy",null)) : string.Format("{0:dd/MM/yyyy}", descMovimientos.Max(x => x.Fecha)),
-                            Cuentas = test4
+                            Cuentas = cuentas
                         }
                     );
                     return Result<List<ResponseData>>.Success(datos);
