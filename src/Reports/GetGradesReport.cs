@@ -58,7 +58,7 @@ namespace Application.Reports
                     // Any failure from GetData is swallowed, so that row adds nothing new.
                     try
                     {
-                        data = await _moodle.GetData(item.CourseId, (int)item.EnrollmentId, (int)item.ReportEnrollmentId);
+                        data = await _moodle.GetData(item.CourseId, item.EnrollmentId, item.ReportEnrollmentId);
                     }
                     catch (Exception)
                     {
@@ -69,14 +69,14 @@ namespace Application.Reports
                     {
                         // The user Id is read from the sixth "</br>" segment after a fixed
                         // 10-character prefix; a different layout throws.
-                        int Id = Convert.ToInt32((item2.a.ToString().Split("</br>")[5]).Substring(10));
+                        int Id = Convert.ToInt32((item2.a.Split("</br>")[5]).Substring(10));
                         string url = AppSettings.Current.GradesUrl;
                         // DNI is zero-padded to 13 digits; the year comes from the third "/" part
                         // of the date text, which depends on the current culture; the prefix drops
                         // the last 8 characters of CodigoIns.
                         string postData = $"function=Calificaciones&token={AppSettings.Current.GradesToken}&DNI={Id.ToString("0000000000000")}&NomCompleto=&CursoID={item.Code}&AnioInicioCurso={item.fechaini.ToString().Split(" ")[0].Split("/")[2]}&PrefCurso={item.CodigoIns.Substring(0, item.CodigoIns.Length - 8)}&EvalID=0";
                         string data2 = await CallMiAutoevaluacion(url, postData);
-                        CalificationResponse dataResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<CalificationResponse>(data2.ToString());
+                        CalificationResponse dataResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<CalificationResponse>(data2);
                         // A response is accepted only when its second "-" field equals the
                         // requested Id; the third field is the grade.
                         if (Convert.ToInt32(dataResponse.response.Split("-")[1]) == Id)
