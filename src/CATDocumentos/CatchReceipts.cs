@@ -89,9 +89,8 @@ namespace Application.CATDocumentos
                 content.Add(new StringContent(_signbox.Value.Location ?? ""), "location");
                 content.Add(new StringContent(_signbox.Value.Identifier ?? ""), "identifier");
                 content.Add(new StringContent("[{\"font\" : [\"Universal\",12],\"align\":\"right\",\"format\": [\"Firmado Digitalmente por $(CN)s\",\"Fecha: $(date)s\"]}]"), "paragraph_format");
-                var data = content;
-                data.Add(new StreamContent(request.File.OpenReadStream()), "file_in", file_in_nombre);
-                using var response = await _client.PostAsync(_signbox.Value.URLAPI, data);
+                content.Add(new StreamContent(request.File.OpenReadStream()), "file_in", file_in_nombre);
+                using var response = await _client.PostAsync(_signbox.Value.URLAPI, content);
                 if(!response.IsSuccessStatusCode){
                 	return Response<Unit>.Fail(Unit.Value,"El servicio de firma rechazo el recibo");
 				}
