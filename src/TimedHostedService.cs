@@ -58,17 +58,14 @@ namespace Application
             {
                 var context = scope.ServiceProvider.GetRequiredService<DataContext>();
 
-                var _context = scope.ServiceProvider.GetRequiredService<DataContext>();
-                var context2 = scope.ServiceProvider.GetRequiredService<DataContext>();
-
                 CCTPlanCuotasQuerys cctQuerys = new CCTPlanCuotasQuerys(context);
                 cctQuerys.ApplyPaymentsCCTPlanCuotas(toolBoxHelper.todayDate());
 
-                RecoverInvoices _recoverInvoices = new RecoverInvoices(context2, _signbox, _docSettings);
-                _recoverInvoices.RecoverInvoicesLost();
+                RecoverInvoices recoverInvoices = new RecoverInvoices(context, _signbox, _docSettings);
+                recoverInvoices.RecoverInvoicesLost();
 
                 // A mail that cannot be sent is logged; thrown out of the timer, it would end the program.
-                try { new NotifiedEnquiryExpired(_context, _env, _mailService).GetEnquiriesToExpire().GetAwaiter().GetResult(); }
+                try { new NotifiedEnquiryExpired(context, _env, _mailService).GetEnquiriesToExpire().GetAwaiter().GetResult(); }
                 catch (Exception ex) { _logger.LogError(ex, "Agreements to expire not notified."); }
             }
         }
