@@ -155,7 +155,7 @@ namespace Application.Reports
                 {
                   // Runs immediately with ToListAsync; a large month loads entirely into memory.
                   var mes = DateTime.Now.ToString("MMMM");
-                  var persons = await _context.Boletas
+                  var movements = await _context.Boletas
                       .Include(x => x.SGPersona)
                       .ThenInclude(x => x.CATAnio)
                       .Include(x => x.SGPersona)
@@ -182,7 +182,7 @@ namespace Application.Reports
                     .ToListAsync();
 
                     // An empty month gives a successful empty list, not a failure.
-                    return Result<List<MovementReportResponse>>.Success(persons);
+                    return Result<List<MovementReportResponse>>.Success(movements);
                     
                 }
                 catch (Exception ex)
