@@ -317,7 +317,7 @@ namespace Application.ExternalServices
         /// name and Moodle user id, separated by "&lt;/br&gt;"; b to f hold username, first name,
         /// last name, email and idnumber. Unlike the other calls, a failure throws.
         /// </summary>
-        public async Task<List<br<string, string, string, string, string, string>>> GetData(int courseId, int enrollmentId, int reportEnrollmentId)
+        public async Task<List<ReportRow<string, string, string, string, string, string>>> GetData(int courseId, int enrollmentId, int reportEnrollmentId)
         {
             var dpi = await _context.CATInscripciones.Where(x => x.Id == enrollmentId)
                 .Join(_context.SGPersona, i => i.AppUserId, p => p.AppUserId, (i, p) => p.DPI)
@@ -331,7 +331,7 @@ namespace Application.ExternalServices
             // A Moodle exception comes back as an object instead of a list, and throws here.
             var users = JArray.Parse(await response.Content.ReadAsStringAsync());
             return users.Where(u => (string)u["username"] == dpi)
-                .Select(u => new br<string, string, string, string, string, string>
+                .Select(u => new ReportRow<string, string, string, string, string, string>
                 {
                     a = string.Join("</br>", $"Curso: {courseId}", $"Inscripcion: {enrollmentId}", $"Reporte: {reportEnrollmentId}",
                         $"Usuario: {u["username"]}", $"Nombre: {u["fullname"]}", $"IdUsuario:{u["id"]}"),

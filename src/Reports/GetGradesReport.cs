@@ -46,7 +46,7 @@ namespace Application.Reports
 
             public async Task<Result<List<GradesReportRes>>> Handle(GradesReport.Command request, CancellationToken cancellationToken)
             {
-                List<br<string, string, string, string, string, string>> data = new List<br<string, string, string, string, string, string>>();
+                List<ReportRow<string, string, string, string, string, string>> data = new List<ReportRow<string, string, string, string, string, string>>();
                 List<GradesReportRes> calificationReports = new List<GradesReportRes>();
 
                 var list = await _context.Database.SqlQuery<ReportEnrollment>
@@ -62,7 +62,7 @@ namespace Application.Reports
                     }
                     catch (Exception)
                     {
-                        data = new List<br<string, string, string, string, string, string>>();
+                        data = new List<ReportRow<string, string, string, string, string, string>>();
                     }
 
                     foreach (var item2 in data)

@@ -4,7 +4,7 @@ namespace Application.ExternalServices.DTOs
     /// One row of a Moodle report, its six columns in order; column a holds several values
     /// separated by "&lt;/br&gt;".
     /// </summary>
-    public class br<T1, T2, T3, T4, T5, T6>
+    public class ReportRow<T1, T2, T3, T4, T5, T6>
     {
         public T1 a { get; set; }
         public T2 b { get; set; }
