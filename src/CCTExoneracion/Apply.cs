@@ -65,8 +65,8 @@ namespace Application.CCTExoneracion
                 //Afecta la cuenta
                 var cuenta = await _context.CCTCuenta.Where(w => w.IdCliente == CCTExoneraciones.UserAlumnoId && w.Cuenta == CCTExoneraciones.CATEdiciones.CodigoCuenta).SingleOrDefaultAsync();
                 if (cuenta == null) return Result<Unit>.Failure("Cuenta no encontrada");
-                var abonoExoneracion = (double)(((double)CCTExoneraciones.porcentaje_de_solicitud / 100) * (double)cuenta.SaldoActual);
-                decimal nuevoSaldoDelAbono = (decimal)(cuenta.SaldoActual - (decimal)abonoExoneracion);
+                var abonoExoneracion = ((double)CCTExoneraciones.porcentaje_de_solicitud / 100) * (double)cuenta.SaldoActual;
+                decimal nuevoSaldoDelAbono = cuenta.SaldoActual - (decimal)abonoExoneracion;
                 cuenta.SaldoActual = nuevoSaldoDelAbono;
                 var result = operacion.CreateMovement(cuenta.IdCliente, cuenta.Cuenta, 2, (decimal)abonoExoneracion, $"{CCTExoneraciones.CATEdiciones.CATCursos.CodigoCurso}-EX{CCTExoneraciones.Idcontrol}",0,0);
 
