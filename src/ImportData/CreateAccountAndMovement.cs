@@ -172,7 +172,7 @@ namespace Application.ImportData
                         {
                             IdCliente = helperUser.Id,
                             Cuenta = cuenta,
-                            CodigoTipoCuenta = (int)Convert.ToInt16(excelSheets[0].Rows[indexRow][2]),
+                            CodigoTipoCuenta = Convert.ToInt16(excelSheets[0].Rows[indexRow][2]),
                             FechaApertura = now,
                             SaldoInicial = Convert.ToDecimal(Convert.ToString(excelSheets[0].Rows[indexRow][6])),
                             SaldoActual = Convert.ToDecimal(Convert.ToString(excelSheets[0].Rows[indexRow][6])),
@@ -222,14 +222,14 @@ namespace Application.ImportData
                         {
                             IdCliente = helperUser.Id,
                             Cuenta = helperAccount.Cuenta,
-                            CodigoTipoTransaccion = (int)Convert.ToInt16(Convert.ToString(excelSheets[0].Rows[indexRow][3])),
-                            NumeroTransaccion = Convert.ToString(Convert.ToString(excelSheets[0].Rows[indexRow][4])),
+                            CodigoTipoTransaccion = Convert.ToInt16(Convert.ToString(excelSheets[0].Rows[indexRow][3])),
+                            NumeroTransaccion = Convert.ToString(excelSheets[0].Rows[indexRow][4]),
                             Fecha = Convert.ToDateTime(Convert.ToString(excelSheets[0].Rows[indexRow][5])),
                             Valor = Convert.ToDecimal(Convert.ToString(excelSheets[0].Rows[indexRow][6])),
                             EstatusMovimiento = Convert.ToString(excelSheets[0].Rows[indexRow][7]),
                             FechaRegistro = now,
                             UsuarioRegistro = user.Id,
-                            NumeroDeDocumentoContable = (int)Convert.ToInt16(Convert.ToString(excelSheets[0].Rows[indexRow][8])),
+                            NumeroDeDocumentoContable = Convert.ToInt16(Convert.ToString(excelSheets[0].Rows[indexRow][8])),
                             TipoPago = 1
                         };
 
@@ -271,8 +271,6 @@ namespace Application.ImportData
 
                     if (account != null && numberTransaction != 1 && movimiento != null && !movimiento.Pagado)
                     {
-                        decimal saldoTest = Convert.ToDecimal(account.SaldoActual) + (value * (decimal)c);
-
                         account.SaldoActual = operaciones.CalculateCurrentBalance(account.SaldoActual, c, value);
                         movimiento.Pagado = true;
                         loadedMovements += 1;
