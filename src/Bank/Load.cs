@@ -99,8 +99,7 @@ namespace Application.Bank
                     await request.File.CopyToAsync(stream);
                 }
                 
-                string exceFile = path;
-                FileStream stream2 = new FileStream(exceFile, FileMode.Open, FileAccess.Read);
+                FileStream stream2 = new FileStream(path, FileMode.Open, FileAccess.Read);
                
                 System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
                 try
@@ -122,7 +121,7 @@ namespace Application.Bank
                 }
                 if ( excelSheets[0].Columns.Count <14 || excelSheets[0].Columns.Count > 14 )
                 {
-                    File.Delete(exceFile);
+                    File.Delete(path);
                     return Result<List<Response>>.Failure("Estructura del archivo incorrecta");
                 }
                 for (int i = 0; i < excelSheets[0].Columns.Count; i++)
@@ -133,7 +132,7 @@ namespace Application.Bank
 
                 if (!headers.Take(currentHeaderStructure.Length).SequenceEqual(currentHeaderStructure))
                 {
-                    File.Delete(exceFile);
+                    File.Delete(path);
                     return Result<List<Response>>.Failure("Estructura del encabezado incorrecta");
                 }
             
@@ -272,7 +271,7 @@ namespace Application.Bank
                     }
                     catch
                     {
-                        File.Delete(exceFile);
+                        File.Delete(path);
                         return Result<List<Response>>.Failure(string.Format("Ocurrio un error al guardar la informacion revisa que el formato de los datos sea el correcto el ultimo registro fue en la fila {0}", lastLine));
                     }
                 }
@@ -334,7 +333,7 @@ namespace Application.Bank
                 };
                 
                 var success2 = await _context.SaveChangesAsync() > 0;
-                File.Delete(exceFile);
+                File.Delete(path);
                 rpta.Add(new Response
                 {
                     Information = string.Format("Se operaron {0} movimientos",cantidad)
