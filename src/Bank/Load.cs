@@ -71,7 +71,7 @@ namespace Application.Bank
              decimal saldo = 0;
              string Information = "";
              string NIT = "";
-             bool Hashtrero = false;
+             bool hasError = false;
              string CodigoCapacitacion = "";
              List<int> lineasError = new List<int>();
              decimal monto = 0;
@@ -156,7 +156,7 @@ namespace Application.Bank
                 if (!validator.NitValidator(NIT) && !validator.DpiValidator(dpi))
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con el numero de nit {0} y dpi {1} en la fila {2}", NIT,dpi,lastLine);
                                 rpta.Add(new Response
                                 {
@@ -166,7 +166,7 @@ namespace Application.Bank
                 if (!successfulConversionInt)
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con fecha {0} en la fila el formato debe de ser dd/MM/yyyy {1}", Startdate, lastLine);
                                 rpta.Add(new Response
                                 {
@@ -177,7 +177,7 @@ namespace Application.Bank
                 if (!validator.NitValidator(NIT))
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con el numero de nit {0} en la fila {1}", NIT, lastLine);
                                 rpta.Add(new Response
                                 {
@@ -187,7 +187,7 @@ namespace Application.Bank
                 if(!validator.DpiValidator(dpi))
                 {
                     lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con el numero de dpi {0} en la fila {1}", dpi, lastLine);
                         rpta.Add(new Response
                         {
@@ -197,7 +197,7 @@ namespace Application.Bank
                     if (!status)
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con el monto {0} en la fila {1}", Convert.ToString(excelSheets[0].Rows[i][7]), lastLine);
                         rpta.Add(new Response
                         {
@@ -208,7 +208,7 @@ namespace Application.Bank
                     if (!set.findUser(NIT,dpi))
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = "No se encontro informacion asociada a la persona " + Convert.ToString(excelSheets[0].Rows[i][8]);
                         rpta.Add(new Response
                         {
@@ -219,7 +219,7 @@ namespace Application.Bank
                     // A receipt already logged is only noted: the movements below skip the ones already posted.
                     if (rowExits != null)
                     { 
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ya se encuentra un movimiento cargado para la persona {0} en la fila {1}", Convert.ToString(excelSheets[0].Rows[i][8]), lastLine);
                         rpta.Add(new Response
                         {
@@ -234,7 +234,7 @@ namespace Application.Bank
                         if (NIT == Convert.ToString(excelSheets[0].Rows[z][5]) && dpi == Convert.ToString(excelSheets[0].Rows[z][6]) && Startdate == Convert.ToString(excelSheets[0].Rows[z][2]) && boleta != Convert.ToString(excelSheets[0].Rows[z][3]))
                         {
                             lineasError.Add(lastLine);
-                            Hashtrero = true;
+                            hasError = true;
                             Information = string.Format("La persona {0} esta realizando dos pagos el mismo dia en la fila {1}", Convert.ToString(excelSheets[0].Rows[i][8]), countUser);
                             rpta.Add(new Response
                             {
@@ -261,12 +261,12 @@ namespace Application.Bank
                             ChequesLocales = Convert.ToString(excelSheets[0].Rows[i][12]),
                             Total = Convert.ToDecimal(excelSheets[0].Rows[i][13]),
                             Log = Information != "" ? Information : null,
-                            Error = Hashtrero,
+                            Error = hasError,
                         };
                     _context.RIBTInap.Add(nuevoRegistro);
                         var success = await _context.SaveChangesAsync() > 0;
                         if (success) userAffected++;
-                        Hashtrero = false;
+                        hasError = false;
                         Information = "";
                     }
                     catch
