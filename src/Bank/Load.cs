@@ -147,10 +147,10 @@ namespace Application.Bank
                     boleta = Convert.ToString(excelSheets[0].Rows[i][3]);
                     status = decimal.TryParse(Convert.ToString(excelSheets[0].Rows[i][7]), out monto);
                     Domain.RITInap rowExits= this._context.RIBTInap.Where(x => x.Boleta == boleta.Replace("-","")).FirstOrDefault();
-                bool successfulConversionInt = DateTime.TryParse(Startdate, out DateTime resultado);
-                if (successfulConversionInt == false)
+                bool successfulConversionDate = DateTime.TryParse(Startdate, out DateTime resultado);
+                if (successfulConversionDate == false)
                 {
-                    successfulConversionInt = DateTime.TryParseExact(Startdate,"dd/MM/yyyy",System.Globalization.CultureInfo.InvariantCulture,System.Globalization.DateTimeStyles.None, out resultado);
+                    successfulConversionDate = DateTime.TryParseExact(Startdate,"dd/MM/yyyy",System.Globalization.CultureInfo.InvariantCulture,System.Globalization.DateTimeStyles.None, out resultado);
                 }
                 
                 if (!validator.NitValidator(NIT) && !validator.DpiValidator(dpi))
@@ -163,7 +163,7 @@ namespace Application.Bank
                                     Information = Information
                                 });
                     }
-                if (!successfulConversionInt)
+                if (!successfulConversionDate)
                     {
                         lineasError.Add(lastLine);
                         hasError = true;
