@@ -129,10 +129,10 @@ namespace Application.CCTRecibos
                 if (response <= 0) return Result<CCTRecibo>.Failure("Error al crear datos del tipo de cuenta");
 
 
-                var MaximoRecibo = nuevoRecibo.Entity.Id_Recibo;
+                var IdRecibo = nuevoRecibo.Entity.Id_Recibo;
                 var MiRecibo = nuevoRecibo.Entity;
                 //CREAMOS EL URL DEL QR
-                var data = System.IO.File.ReadAllBytes(helper.generateQRCode(string.Format("https://receipts.example/files/{0}/{1}/{2}.pdf", persona.DPI, request.DtoCCTRecibos.Cuenta, MaximoRecibo)));
+                var data = System.IO.File.ReadAllBytes(helper.generateQRCode(string.Format("https://receipts.example/files/{0}/{1}/{2}.pdf", persona.DPI, request.DtoCCTRecibos.Cuenta, IdRecibo)));
 
                 string qrPath = System.Convert.ToBase64String(data);
                 request.DtoCCTRecibos.CodigoQR = qrPath;
@@ -149,7 +149,7 @@ namespace Application.CCTRecibos
                     EstatusMovimiento = "AC",
                     UsuarioRegistro = request.DtoCCTRecibos.IdCliente,
                     FechaRegistro = System.DateTime.Now,
-                    NumeroDeDocumentoContable = MaximoRecibo,
+                    NumeroDeDocumentoContable = IdRecibo,
                     Pagado = true,
                     TipoPago = 2
                 };
