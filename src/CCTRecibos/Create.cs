@@ -134,8 +134,8 @@ namespace Application.CCTRecibos
                 //CREAMOS EL URL DEL QR
                 var data = System.IO.File.ReadAllBytes(helper.generateQRCode(string.Format("https://receipts.example/files/{0}/{1}/{2}.pdf", persona.DPI, request.DtoCCTRecibos.Cuenta, IdRecibo)));
 
-                string qrPath = System.Convert.ToBase64String(data);
-                request.DtoCCTRecibos.CodigoQR = qrPath;
+                string qrBase64 = System.Convert.ToBase64String(data);
+                request.DtoCCTRecibos.CodigoQR = qrBase64;
                 MiRecibo.CodigoQR = request.DtoCCTRecibos.CodigoQR;
 
                 var compra = new CCTMovimiento
