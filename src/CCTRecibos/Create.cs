@@ -74,7 +74,7 @@ namespace Application.CCTRecibos
 
                 var generador = new GeneradorCybersource.Generador();
                 generador.configuracion.Currency = "GTQ";
-                generador.configuracion.Amount = request.DtoCCTRecibos.Monto.ToString("N2"); ;
+                generador.configuracion.Amount = request.DtoCCTRecibos.Monto.ToString("N2");
                 generador.configuracion.Password = appConfiguration.Value.ApiSecretPG;
                 generador.configuracion.PaySubscriptionCreateService = "true";
                 generador.configuracion.RecurringSubscriptionInfo = "on-demand";
