@@ -77,7 +77,7 @@ namespace Application.CCTExoneracion
                 }
 
 
-                var TipodeCuenta = new Domain.CCTExoneraciones
+                var nuevaExoneracion = new Domain.CCTExoneraciones
                 {
                     Transacciones = request.CCTExoneraciones.Transacciones,
                     solicitado_por = request.CCTExoneraciones.solicitado_por,
@@ -92,7 +92,7 @@ namespace Application.CCTExoneracion
                     CATEdicionesId = request.CCTExoneraciones.CATEdicionesId
                 };
 
-                _context.CCTExoneraciones.Add(TipodeCuenta);
+                _context.CCTExoneraciones.Add(nuevaExoneracion);
                 var resultado = await _context.SaveChangesAsync() > 0;
                 if (!resultado)
                 {
