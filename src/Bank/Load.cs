@@ -71,7 +71,7 @@ namespace Application.Bank
              decimal saldo = 0;
              string Information = "";
              string NIT = "";
-             bool Hashtrero = false;
+             bool hasError = false;
              string CodigoCapacitacion = "";
              List<int> lineasError = new List<int>();
              decimal monto = 0;
@@ -99,8 +99,7 @@ namespace Application.Bank
                     await request.File.CopyToAsync(stream);
                 }
                 
-                string exceFile = path;
-                FileStream stream2 = new FileStream(exceFile, FileMode.Open, FileAccess.Read);
+                FileStream stream2 = new FileStream(path, FileMode.Open, FileAccess.Read);
                
                 System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
                 try
@@ -122,7 +121,7 @@ namespace Application.Bank
                 }
                 if ( excelSheets[0].Columns.Count <14 || excelSheets[0].Columns.Count > 14 )
                 {
-                    File.Delete(exceFile);
+                    File.Delete(path);
                     return Result<List<Response>>.Failure("Estructura del archivo incorrecta");
                 }
                 for (int i = 0; i < excelSheets[0].Columns.Count; i++)
@@ -133,7 +132,7 @@ namespace Application.Bank
 
                 if (!headers.Take(currentHeaderStructure.Length).SequenceEqual(currentHeaderStructure))
                 {
-                    File.Delete(exceFile);
+                    File.Delete(path);
                     return Result<List<Response>>.Failure("Estructura del encabezado incorrecta");
                 }
             
@@ -148,26 +147,26 @@ namespace Application.Bank
                     boleta = Convert.ToString(excelSheets[0].Rows[i][3]);
                     status = decimal.TryParse(Convert.ToString(excelSheets[0].Rows[i][7]), out monto);
                     Domain.RITInap rowExits= this._context.RIBTInap.Where(x => x.Boleta == boleta.Replace("-","")).FirstOrDefault();
-                bool successfulConversionInt = DateTime.TryParse(Startdate, out DateTime resultado);
-                if (successfulConversionInt == false)
+                bool successfulConversionDate = DateTime.TryParse(Startdate, out DateTime resultado);
+                if (successfulConversionDate == false)
                 {
-                    successfulConversionInt = DateTime.TryParseExact(Startdate,"dd/MM/yyyy",System.Globalization.CultureInfo.InvariantCulture,System.Globalization.DateTimeStyles.None, out resultado);
+                    successfulConversionDate = DateTime.TryParseExact(Startdate,"dd/MM/yyyy",System.Globalization.CultureInfo.InvariantCulture,System.Globalization.DateTimeStyles.None, out resultado);
                 }
                 
                 if (!validator.NitValidator(NIT) && !validator.DpiValidator(dpi))
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con el numero de nit {0} y dpi {1} en la fila {2}", NIT,dpi,lastLine);
                                 rpta.Add(new Response
                                 {
                                     Information = Information
                                 });
                     }
-                if (!successfulConversionInt)
+                if (!successfulConversionDate)
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con fecha {0} en la fila el formato debe de ser dd/MM/yyyy {1}", Startdate, lastLine);
                                 rpta.Add(new Response
                                 {
@@ -178,7 +177,7 @@ namespace Application.Bank
                 if (!validator.NitValidator(NIT))
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con el numero de nit {0} en la fila {1}", NIT, lastLine);
                                 rpta.Add(new Response
                                 {
@@ -188,7 +187,7 @@ namespace Application.Bank
                 if(!validator.DpiValidator(dpi))
                 {
                     lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con el numero de dpi {0} en la fila {1}", dpi, lastLine);
                         rpta.Add(new Response
                         {
@@ -198,7 +197,7 @@ namespace Application.Bank
                     if (!status)
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ocurrio un error con el monto {0} en la fila {1}", Convert.ToString(excelSheets[0].Rows[i][7]), lastLine);
                         rpta.Add(new Response
                         {
@@ -209,7 +208,7 @@ namespace Application.Bank
                     if (!set.findUser(NIT,dpi))
                     {
                         lineasError.Add(lastLine);
-                        Hashtrero = true;
+                        hasError = true;
                         Information = "No se encontro informacion asociada a la persona " + Convert.ToString(excelSheets[0].Rows[i][8]);
                         rpta.Add(new Response
                         {
@@ -220,7 +219,7 @@ namespace Application.Bank
                     // A receipt already logged is only noted: the movements below skip the ones already posted.
                     if (rowExits != null)
                     { 
-                        Hashtrero = true;
+                        hasError = true;
                         Information = string.Format("Ya se encuentra un movimiento cargado para la persona {0} en la fila {1}", Convert.ToString(excelSheets[0].Rows[i][8]), lastLine);
                         rpta.Add(new Response
                         {
@@ -235,7 +234,7 @@ namespace Application.Bank
                         if (NIT == Convert.ToString(excelSheets[0].Rows[z][5]) && dpi == Convert.ToString(excelSheets[0].Rows[z][6]) && Startdate == Convert.ToString(excelSheets[0].Rows[z][2]) && boleta != Convert.ToString(excelSheets[0].Rows[z][3]))
                         {
                             lineasError.Add(lastLine);
-                            Hashtrero = true;
+                            hasError = true;
                             Information = string.Format("La persona {0} esta realizando dos pagos el mismo dia en la fila {1}", Convert.ToString(excelSheets[0].Rows[i][8]), countUser);
                             rpta.Add(new Response
                             {
@@ -262,17 +261,17 @@ namespace Application.Bank
                             ChequesLocales = Convert.ToString(excelSheets[0].Rows[i][12]),
                             Total = Convert.ToDecimal(excelSheets[0].Rows[i][13]),
                             Log = Information != "" ? Information : null,
-                            Error = Hashtrero,
+                            Error = hasError,
                         };
                     _context.RIBTInap.Add(nuevoRegistro);
                         var success = await _context.SaveChangesAsync() > 0;
                         if (success) userAffected++;
-                        Hashtrero = false;
+                        hasError = false;
                         Information = "";
                     }
                     catch
                     {
-                        File.Delete(exceFile);
+                        File.Delete(path);
                         return Result<List<Response>>.Failure(string.Format("Ocurrio un error al guardar la informacion revisa que el formato de los datos sea el correcto el ultimo registro fue en la fila {0}", lastLine));
                     }
                 }
@@ -334,7 +333,7 @@ namespace Application.Bank
                 };
                 
                 var success2 = await _context.SaveChangesAsync() > 0;
-                File.Delete(exceFile);
+                File.Delete(path);
                 rpta.Add(new Response
                 {
                     Information = string.Format("Se operaron {0} movimientos",cantidad)

@@ -74,7 +74,7 @@ namespace Application.CCTRecibos
 
                 var generador = new GeneradorCybersource.Generador();
                 generador.configuracion.Currency = "GTQ";
-                generador.configuracion.Amount = request.DtoCCTRecibos.Monto.ToString("N2"); ;
+                generador.configuracion.Amount = request.DtoCCTRecibos.Monto.ToString("N2");
                 generador.configuracion.Password = appConfiguration.Value.ApiSecretPG;
                 generador.configuracion.PaySubscriptionCreateService = "true";
                 generador.configuracion.RecurringSubscriptionInfo = "on-demand";
@@ -129,13 +129,13 @@ namespace Application.CCTRecibos
                 if (response <= 0) return Result<CCTRecibo>.Failure("Error al crear datos del tipo de cuenta");
 
 
-                var MaximoRecibo = nuevoRecibo.Entity.Id_Recibo;
+                var IdRecibo = nuevoRecibo.Entity.Id_Recibo;
                 var MiRecibo = nuevoRecibo.Entity;
                 //CREAMOS EL URL DEL QR
-                var data = System.IO.File.ReadAllBytes(helper.generateQRCode(string.Format("https://receipts.example/files/{0}/{1}/{2}.pdf", persona.DPI, request.DtoCCTRecibos.Cuenta, MaximoRecibo)));
+                var data = System.IO.File.ReadAllBytes(helper.generateQRCode(string.Format("https://receipts.example/files/{0}/{1}/{2}.pdf", persona.DPI, request.DtoCCTRecibos.Cuenta, IdRecibo)));
 
-                string qrPath = System.Convert.ToBase64String(data);
-                request.DtoCCTRecibos.CodigoQR = qrPath;
+                string qrBase64 = System.Convert.ToBase64String(data);
+                request.DtoCCTRecibos.CodigoQR = qrBase64;
                 MiRecibo.CodigoQR = request.DtoCCTRecibos.CodigoQR;
 
                 var compra = new CCTMovimiento
@@ -149,7 +149,7 @@ namespace Application.CCTRecibos
                     EstatusMovimiento = "AC",
                     UsuarioRegistro = request.DtoCCTRecibos.IdCliente,
                     FechaRegistro = System.DateTime.Now,
-                    NumeroDeDocumentoContable = MaximoRecibo,
+                    NumeroDeDocumentoContable = IdRecibo,
                     Pagado = true,
                     TipoPago = 2
                 };
