@@ -67,8 +67,6 @@ namespace Application.Bank
                 int lastLine = 1;
                 int countUser = 0;
                 bool status = true;
-                DateTime FechaActulal = DateTime.Now;
-             decimal saldo = 0;
              string Information = "";
              string NIT = "";
              bool hasError = false;
@@ -332,7 +330,7 @@ namespace Application.Bank
                     }
                 };
                 
-                var success2 = await _context.SaveChangesAsync() > 0;
+                await _context.SaveChangesAsync();
                 File.Delete(path);
                 rpta.Add(new Response
                 {
