@@ -345,7 +345,7 @@ namespace Application.CCTMovimientos
                                     Total = a.Valor,
                                     TotalCargos = filteredTransactions.Sum(x => x.Total),
                                     TotalAbonos = filteredTransactions.Sum(x => x.TotalCargos),
-                                    Transacciones = TransaccionCuenta.Where(x => x.Tipo.Contains(filter)).ToList()
+                                    Transacciones = filteredTransactions
                                 }
                             );
                             break;
